@@ -91,7 +91,7 @@ public class AgeCursor : MonoBehaviour
             // Youngest, and no aging at Death (five stage) or Oldest (two stage).
             if (hovered5SA != null)
             {
-                if (hovered5SA.ageStage == FiveStageAger.AgeStage.Youngest)
+                if (hovered5SA.ageStage == FiveStageAger.AgeStage.Infant)
                 {
                     isDeAgeable = false;
                 }

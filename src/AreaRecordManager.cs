@@ -1,4 +1,3 @@
-using Ageless.GUI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

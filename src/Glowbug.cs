@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using com.ootii.Messages;
 using Com.LuisPedroFonseca.ProCamera2D;
 using UnityEngine;
 using FMODUnity;

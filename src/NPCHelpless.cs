@@ -1,8 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
-using UnityEngine.AI;
 using UnityEngine.UI;
-using Pathfinding;
 
 public class NPCHelpless : Actor, ITeleportable
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Rewired.UI.ControlMapper;
 using Rewired;
 using UnityEngine.SceneManagement;
 

@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
 using DG.Tweening;
-using Doozy.Engine.UI;
-using Doozy.Engine;
 
 /// <summary>
 /// Menu button for one save slot that shows the slot's progress and records or loads the slot when

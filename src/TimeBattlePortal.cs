@@ -1,4 +1,3 @@
-using AgelessRealm;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

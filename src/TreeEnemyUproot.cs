@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
-using SimpleJSON;
-using UnityEngine.Video;
 using UnityEngine.Events;
 using FMODUnity;
 using FMOD.Studio;

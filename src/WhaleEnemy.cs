@@ -9,7 +9,6 @@ using UnityEngine.Tilemaps;
 using FMOD.Studio;
 using FMODUnity;
 using DG.Tweening;
-using TeleState;
 
 
 [RequireComponent(typeof(Rigidbody2D))]
