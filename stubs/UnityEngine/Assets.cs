@@ -13,6 +13,7 @@ namespace UnityEngine
         {
             T so = (T)Activator.CreateInstance(typeof(T), true);
             so.name = typeof(T).Name;
+            InitSerializedFields(so, 0);
             EngineHost.Send(so, "Awake");
             EngineHost.Send(so, "OnEnable");
             return so;

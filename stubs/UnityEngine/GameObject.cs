@@ -75,6 +75,7 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            Object.InitSerializedFields(c, 0);
             components.Add(c);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })

@@ -171,6 +171,29 @@ namespace UnityEngine
             }
         }
 
+        /// As the engine's serializer does for a new component: serialized fields of strings, arrays,
+        /// lists and serializable classes (events among them) are never null.
+        internal static void InitSerializedFields(object target, int depth)
+        {
+            if (depth > 7 || target.GetType().Assembly == typeof(Object).Assembly) return;
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(f) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute)) && ft.Assembly != typeof(object).Assembly
+                        && ft.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(ft))
+                    {
+                        object value = Activator.CreateInstance(ft);
+                        InitSerializedFields(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
+        }
+
         // The engine copies public fields and [SerializeField] ones; others keep their initial values.
         static bool IsSerialized(FieldInfo f)
         {
