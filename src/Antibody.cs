@@ -1233,7 +1233,7 @@ public class Antibody : Stage5Enemy
 
             // Keeps the actor's pivot-to-center offset, so the actor's center, not its pivot,
             // lands on the contact point.
-            collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position);
+            collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position);
 
             if (player != null && player.CollisionSelf(player.ground_layer))
             {
@@ -1604,11 +1604,11 @@ public class Antibody : Stage5Enemy
                 {
                     if (rhino.ageStage == FiveStageAger.AgeStage.Prime || rhino.ageStage == FiveStageAger.AgeStage.Old)
                     {
-                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position) + new Vector2((int)Facing * 5, 0);
+                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position) + new Vector2((int)Facing * 5, 0);
                     }
                     else
                     {
-                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position);
+                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position);
                     }
                 }
                 else if (stage5Enemy != null)
@@ -1617,17 +1617,17 @@ public class Antibody : Stage5Enemy
                     {
                         if (stage5Enemy.ageStage == FiveStageAger.AgeStage.Prime || stage5Enemy.ageStage == FiveStageAger.AgeStage.Old)
                         {
-                            collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position) + new Vector2((int)Facing * 5, 0);
+                            collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position) + new Vector2((int)Facing * 5, 0);
                         }
                     }
                     else
                     {
-                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position);
+                        collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position);
                     }
                 }
                 else
                 {
-                    collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - actor.currCenterPoint.position);
+                    collision.transform.position = projOrigPt + ((Vector2)collision.transform.position - (Vector2)actor.currCenterPoint.position);
                 }
             }
         }

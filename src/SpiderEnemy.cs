@@ -1,4 +1,4 @@
-using Com.LuisPedroFonseca;
+using ProCamera2D = Com.LuisPedroFonseca.ProCamera2D;
 using FMOD.Studio;
 using FMODUnity;
 using System.Collections;

@@ -562,7 +562,7 @@ public class Stage5Enemy : Actor, ILaunchable, ITeleportable, IPlatform, ICenter
 	/// Passing false ends the wall run and forgets all antibodies. Each true call counts one shield
 	/// bash, and reaching shieldbashMaxBash within the reset window kills the enemy.
 	/// </summary>
-	public void SetWallRun(bool val, bool _isVerticalRun, Antibody _antibody) {
+	public void SetWallRun(bool val, bool _isVerticalRun = false, Antibody _antibody = null) {
 		bool hasAntibody = false;
 
 		if (!val) {
