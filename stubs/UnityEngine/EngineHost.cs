@@ -28,6 +28,22 @@ namespace UnityEngine
         /// Raised at the start and the end of each frame (the input stand-ins advance on them).
         public static event Action FrameStarted, FrameEnded;
         internal static int ActiveSceneHandle { get; set; }
+        /// True while a scene's objects are being built: they wake together when it ends.
+        internal static bool Loading { get; private set; }
+
+        /// Builds objects as a scene file would load them: nothing is sent while build runs; then
+        /// every new active object gets Awake and OnEnable, as when a scene loads.
+        public static void BuildScene(Action build)
+        {
+            var before = new HashSet<GameObject>(objects);
+            bool outer = !Loading;
+            Loading = true;
+            try { build(); }
+            finally { if (outer) Loading = false; }
+            if (!outer) return;
+            foreach (GameObject go in objects.ToArray())
+                if (!before.Contains(go) && !go.destroyed && go.transform.parent == null && go.activeSelf) go.Activate();
+        }
 
         /// Registers a scene under the next build index; build, if given, makes its objects when it loads.
         public static int RegisterScene(string name, Action build = null)
@@ -254,7 +270,7 @@ namespace UnityEngine
                 if (go.transform.parent == null && go.sceneHandle != DontDestroySceneHandle) DestroyNow(go);
             ActiveSceneHandle = index;
             SceneManager.RaiseUnloaded(old);
-            if (index >= 0 && index < sceneNames.Count && sceneBuilders.TryGetValue(sceneNames[index], out Action build)) build();
+            if (index >= 0 && index < sceneNames.Count && sceneBuilders.TryGetValue(sceneNames[index], out Action build)) BuildScene(build);
             foreach (GameObject go in objects.ToArray())
             {
                 if (go.destroyed || !go.activeInHierarchy) continue;

@@ -51,7 +51,7 @@ namespace UnityEngine
         /// Sends Awake and OnEnable down the hierarchy, to what is now active.
         internal void Activate()
         {
-            if (destroyed || !activeInHierarchy) return;
+            if (destroyed || !activeInHierarchy || EngineHost.Loading) return;
             foreach (Component c in components.ToArray()) c.OnHostActivated();
             foreach (Transform child in transform.children.ToArray()) if (child.gameObject.activeSelf) child.gameObject.Activate();
         }
@@ -80,7 +80,7 @@ namespace UnityEngine
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
                     if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
-            if (activeInHierarchy) c.OnHostActivated();
+            if (activeInHierarchy && !EngineHost.Loading) c.OnHostActivated();
             return c;
         }
 
