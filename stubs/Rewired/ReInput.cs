@@ -124,7 +124,8 @@ namespace Rewired
         /// One default map: the element each action is bound to, by controller type.
         public class MapHelper
         {
-            public readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>
+            public readonly List<ActionElementMap> elementMaps = Defaults();
+            static List<ActionElementMap> Defaults() => new List<ActionElementMap>
             {
                 Map("Jump", "Space", ControllerType.Keyboard), Map("Interact", "E", ControllerType.Keyboard),
                 Map("Shift", "Left Shift", ControllerType.Keyboard), Map("Start", "Escape", ControllerType.Keyboard),
@@ -137,6 +138,12 @@ namespace Rewired
             static ActionElementMap Map(string action, string element, ControllerType type)
                 => new ActionElementMap { actionDescriptiveName = action, elementIdentifierName = element, controllerType = type };
 
+            /// Puts back the default bindings of one controller type.
+            public void LoadDefaultMaps(ControllerType controllerType)
+            {
+                elementMaps.RemoveAll(m => m.controllerType == controllerType);
+                elementMaps.AddRange(Defaults().FindAll(m => m.controllerType == controllerType));
+            }
             public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps)
                 => elementMaps.Find(m => m.actionDescriptiveName == actionName);
             public int GetElementMapsWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps, List<ActionElementMap> results)

@@ -67,4 +67,11 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
         internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
     }
+
+    public static class SceneUtility
+    {
+        /// A registered scene's path, as the build settings would give it; "" past the end.
+        public static string GetScenePathByBuildIndex(int buildIndex)
+            => buildIndex >= 0 && buildIndex < EngineHost.sceneNames.Count ? "Assets/Scenes/" + EngineHost.sceneNames[buildIndex] + ".unity" : "";
+    }
 }
