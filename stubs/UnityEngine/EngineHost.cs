@@ -263,7 +263,12 @@ namespace UnityEngine
 
         /// Unloads the active scene's objects (what DontDestroyOnLoad kept stays), makes the scene
         /// with that index active, builds it and sends OnLevelWasLoaded and sceneLoaded.
-        internal static void LoadScene(int index)
+        /// The game's start: the first scene loads without OnLevelWasLoaded, as at the engine's start.
+        public static void StartFirstScene(int index = 0) => LoadScene(index, false);
+
+        internal static void LoadScene(int index) => LoadScene(index, true);
+
+        static void LoadScene(int index, bool levelWasLoaded)
         {
             Scene old = SceneManager.GetActiveScene();
             foreach (GameObject go in objects.ToArray())
@@ -271,7 +276,7 @@ namespace UnityEngine
             ActiveSceneHandle = index;
             SceneManager.RaiseUnloaded(old);
             if (index >= 0 && index < sceneNames.Count && sceneBuilders.TryGetValue(sceneNames[index], out Action build)) BuildScene(build);
-            foreach (GameObject go in objects.ToArray())
+            foreach (GameObject go in levelWasLoaded ? objects.ToArray() : new GameObject[0])
             {
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 foreach (Component c in go.components.ToArray())

@@ -56,7 +56,11 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
-        public static void LogException(Exception exception) => Write("Exception: ", exception);
+        public static void LogException(Exception exception)
+        {
+            string where = exception.StackTrace?.Split('\n')[0].Trim();
+            Write("Exception: ", exception.GetType().Name + ": " + exception.Message + " " + where);
+        }
         public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }

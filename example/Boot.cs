@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using Com.LuisPedroFonseca.ProCamera2D;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+/// <summary>
+/// The engine's part that scene files would do: the boot objects, wired the way GameManager.Awake
+/// looks them up, and a level with a floor, a checkpoint, a camera and the player.
+/// </summary>
+public static class Boot
+{
+    public const string StartScreen = "Start Screen", Level = "Intro Pandora";
+
+    /// Registers the scenes and loads the boot scene; returns the GameManager that came up.
+    public static GameManager Start()
+    {
+        EngineHost.RegisterScene(StartScreen, BuildBootScene);
+        EngineHost.RegisterScene(Level, () => BuildLevel());
+        EngineHost.StartFirstScene(0);
+        return GameManager.instance;
+    }
+
+    static GameObject Child(string name, Transform parent, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        return go;
+    }
+
+    public static GameObject Camera()
+    {
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        camera.AddComponent<ProCamera2D>();
+        camera.AddComponent<ProCamera2DContentFitter>();
+        camera.AddComponent<ProCamera2DParallax>();
+        camera.AddComponent<GrayscaleLayers>().enabled = false;
+        return camera;
+    }
+
+    public static void BuildBootScene()
+    {
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        Camera();
+
+        var levels = ScriptableObject.CreateInstance<LevelNameListSO>();
+        levels.levelNames = new List<string> { Level };
+        levels.levelGrouping = new List<int> { 0 };
+
+        var root = new GameObject("GameManager");
+        var gameManager = root.AddComponent<GameManager>();
+        root.AddComponent<AchievementManager>();
+        root.AddComponent<AreaRecordManager>();
+        Child("ProgressDataSystem", root.transform).AddComponent<ProgressDataSystem>();
+        var pause = Child("PauseMenuSystem", root.transform).AddComponent<PauseMenuSystem>();
+        pause.Set("menuPanel", Child("Pause Panel", pause.transform, false)).Set("backgroundGO", Child("Pause Background", pause.transform, false))
+            .Set("pauseMenuCursor", Child("Pause Cursor", pause.transform, false));
+        var fader = Child("ScreenFader", root.transform).AddComponent<ScreenFader>();
+        fader.FadeImage = fader.gameObject.AddComponent<Image>();
+        var cursor = Child("Cursor", root.transform);
+        cursor.AddComponent<CursorHandler>();
+        cursor.AddComponent<Image>();
+        var overworld = Child("Overworld Canvas", root.transform, false);
+        overworld.AddComponent<OverworldLevelSelectScript>().levelNameListSO = levels;
+        var loading = Child("Loading Screen", root.transform).AddComponent<LoadingScreenHandler>();
+        var loadingImage = Child("Loading Image", loading.transform);
+        loadingImage.AddComponent<Image>();
+        loading.Set("loadingScreenImage", loadingImage).Set("percentLoadedText", Child("Percent", loading.transform).AddComponent<TextMeshProUGUI>())
+            .Set("MIN_TIME_TO_SHOW", 0.5f);
+
+        gameManager.Set("overworldCanvas", overworld).Set("overworldLevelSelectScript", overworld.GetComponent<OverworldLevelSelectScript>())
+            .Set("controlMenuHandler", Child("Control Menu", root.transform, false).AddComponent<ControlMenuHandler>())
+            .Set("gameCursor", cursor).Set("titleCursor", Child("Title Cursor", root.transform))
+            .Set("startMenuCanvas", Child("Start Menu Canvas", root.transform))
+            .Set("mainMenuBGMHandler", Child("Main Menu BGM", root.transform).AddComponent<MainMenuBGMHandler>())
+            .Set("audioController", Child("Audio Controller", root.transform).AddComponent<AudioController>())
+            .Set("loadingScreenHandler", loading).Set("levelNameListSO", levels);
+    }
+
+    /// A level: a solid floor, the checkpoint the player starts at, a camera and the player.
+    public static Player BuildLevel()
+    {
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        Camera();
+        var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
+        floor.transform.position = new Vector2(0, -10);
+        floor.AddComponent<BoxCollider2D>().size = new Vector2(400, 20);
+
+        var checkpoints = new GameObject("CheckpointManager").AddComponent<CheckpointManager>();
+        var checkpoint = Child("Checkpoint 0", checkpoints.transform);
+        checkpoint.transform.position = new Vector2(0, 8);
+        checkpoints.checkpoints = new List<Checkpoint> { checkpoint.AddComponent<Checkpoint>() };
+
+        return BuildPlayer(new Vector2(0, 8));
+    }
+
+    public static Player BuildPlayer(Vector2 position)
+    {
+        var go = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
+        go.transform.position = position;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(8, 16);
+        go.AddComponent<Rigidbody2D>().isKinematic = true;
+        var sprite = Child("Sprite", go.transform);
+        sprite.AddComponent<SpriteRenderer>();
+        var player = go.AddComponent<Player>();
+        player.animator = sprite.AddComponent<Animator>();
+        player.solid_layer = LayerMask.GetMask("Ground", "Solid");
+        player.ground_layer = LayerMask.GetMask("Ground", "Solid");
+        player.oneway_layer = LayerMask.GetMask("OneWay");
+        player.water_layer = LayerMask.GetMask("Water");
+        return player;
+    }
+}
