@@ -135,6 +135,7 @@ namespace FMODUnity
         internal static readonly List<EventInstance> Instances = new List<EventInstance>();
         /// One-shots played, in order: the event path and where.
         public static readonly List<(string path, Vector3 position)> OneShots = new List<(string, Vector3)>();
+        static RuntimeManager() { EngineHost.Resetting += () => { buses.Clear(); Instances.Clear(); OneShots.Clear(); }; }
 
         public static EventInstance CreateInstance(string path)
         {

@@ -12,6 +12,7 @@ namespace I2.Loc
             { "Japanese", "ja" }, { "Korean", "ko" }, { "French", "fr" }, { "German", "de" }, { "Spanish", "es" },
         };
         static int current;
+        static LocalizationManager() { UnityEngine.EngineHost.Resetting += () => current = 0; }
         /// Translations by language code, then term; the host fills what it needs.
         public static readonly Dictionary<string, Dictionary<string, string>> Translations = new Dictionary<string, Dictionary<string, string>>();
 

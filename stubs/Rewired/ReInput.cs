@@ -26,6 +26,10 @@ namespace Rewired
         public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
         public static readonly PlayerHelper players = new PlayerHelper();
         public static readonly ControllerHelper controllers = new ControllerHelper();
+        static ReInput()
+        {
+            EngineHost.Resetting += () => { controllers.lastActiveControllerType = ControllerType.Keyboard; controllers.Mouse.screenPosition = Vector2.zero; };
+        }
 
         /// The host plugs a controller in or pulls it out.
         public static void Connect(ControllerStatusChangedEventArgs args) => ControllerConnectedEvent?.Invoke(args);
@@ -100,6 +104,7 @@ namespace Rewired
                 pendingDown.Clear(); pendingUp.Clear();
             };
             EngineHost.FrameEnded += () => { down.Clear(); up.Clear(); };
+            EngineHost.Resetting += () => { held.Clear(); pendingDown.Clear(); pendingUp.Clear(); down.Clear(); up.Clear(); axes.Clear(); };
         }
 
         /// The host presses or releases an action's button, or sets an axis.

@@ -8,6 +8,7 @@ namespace Steamworks
     {
         public static readonly HashSet<string> Achievements = new HashSet<string>();
         public static readonly HashSet<string> Stored = new HashSet<string>();
+        static SteamUserStats() { UnityEngine.EngineHost.Resetting += () => { Achievements.Clear(); Stored.Clear(); }; }
         public static bool SetAchievement(string name) { Achievements.Add(name); return true; }
         public static bool StoreStats()
         {

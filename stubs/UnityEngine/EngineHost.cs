@@ -27,6 +27,8 @@ namespace UnityEngine
         public static readonly List<Exception> Exceptions = new List<Exception>();
         /// Raised at the start and the end of each frame (the input stand-ins advance on them).
         public static event Action FrameStarted, FrameEnded;
+        /// Raised by Reset, for the plug-in stand-ins to forget what the host set.
+        public static event Action Resetting;
         internal static int ActiveSceneHandle { get; set; }
         /// True while a scene's objects are being built: they wake together when it ends.
         internal static bool Loading { get; private set; }
@@ -61,6 +63,7 @@ namespace UnityEngine
             sceneNames.Clear(); sceneBuilders.Clear(); loads.Clear(); Exceptions.Clear();
             ActiveSceneHandle = 0;
             Time.Reset();
+            Resetting?.Invoke();
         }
 
         /// Runs count frames, each frameSeconds of unscaled time long.

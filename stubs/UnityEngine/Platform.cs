@@ -41,6 +41,7 @@ namespace UnityEngine
                 pendingDown.Clear(); pendingUp.Clear();
             };
             EngineHost.FrameEnded += () => { down.Clear(); up.Clear(); };
+            EngineHost.Resetting += () => { held.Clear(); pendingDown.Clear(); pendingUp.Clear(); down.Clear(); up.Clear(); };
         }
 
         public static void Press(KeyCode key) { if (held.Add(key)) pendingDown.Add(key); }
