@@ -98,20 +98,51 @@ public static class Boot
         return BuildPlayer(new Vector2(0, 8));
     }
 
+    /// The player prefab: Player, PlayerShift and PlayerAgeShooter with the children they read.
     public static Player BuildPlayer(Vector2 position)
     {
         var go = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
+        go.SetActive(false);
         go.transform.position = position;
         go.AddComponent<BoxCollider2D>().size = new Vector2(8, 16);
         go.AddComponent<Rigidbody2D>().isKinematic = true;
-        var sprite = Child("Sprite", go.transform);
-        sprite.AddComponent<SpriteRenderer>();
         var player = go.AddComponent<Player>();
-        player.animator = sprite.AddComponent<Animator>();
+        player.animator = Sprite("Sprite", go.transform).AddComponent<Animator>();
+        player.animator2 = Sprite("Sprite 2", go.transform).AddComponent<Animator>();
         player.solid_layer = LayerMask.GetMask("Ground", "Solid");
         player.ground_layer = LayerMask.GetMask("Ground", "Solid");
         player.oneway_layer = LayerMask.GetMask("OneWay");
         player.water_layer = LayerMask.GetMask("Water");
+
+        var shift = go.AddComponent<PlayerShift>();
+        shift.shiftCursor = Child("Shift Cursor", go.transform, false).transform;
+        var dashSoul = Child("Dash Soul", go.transform);
+        dashSoul.AddComponent<Animator>();
+        shift.Set("dashSoul", dashSoul).Set("directionSelector", Ring("Direction Selector", go.transform))
+            .Set("radialSelector", Ring("Radial Selector", go.transform));
+
+        var shooter = go.AddComponent<PlayerAgeShooter>();
+        var bow = Sprite("Bow And Arms", go.transform);
+        shooter.bowAndArmsAnim = bow.AddComponent<Animator>();
+        shooter.Set("bowAndArmsGO", bow).Set("projectileOrigin", Child("Projectile Origin", bow.transform))
+            .Set("lineRenderer", Child("Line", go.transform).AddComponent<LineRenderer>());
+
+        go.SetActive(true);
         return player;
+    }
+
+    static GameObject Sprite(string name, Transform parent)
+    {
+        var go = Child(name, parent);
+        go.AddComponent<SpriteRenderer>();
+        return go;
+    }
+
+    /// The eight direction arrows (or highlights) PlayerShift indexes, hidden until launch mode.
+    static GameObject Ring(string name, Transform parent)
+    {
+        var ring = Child(name, parent, false);
+        for (int i = 0; i < 8; i++) Sprite(name + " " + i, ring.transform);
+        return ring;
     }
 }

@@ -43,7 +43,8 @@ namespace UnityEngine
     public enum LineAlignment { View, TransformZ }
     public class LineRenderer : Renderer
     {
-        readonly List<Vector3> points = new List<Vector3>();
+        // A new line has two points, as in the engine.
+        readonly List<Vector3> points = new List<Vector3> { Vector3.zero, Vector3.forward };
         public bool useWorldSpace = true;
         public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
         public Color startColor = Color.white, endColor = Color.white;
