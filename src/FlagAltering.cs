@@ -22,9 +22,7 @@ public class FlagAltering : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        // Trigger callbacks still arrive on a disabled component but not on an inactive object. So
-        // this branch only runs when activeSelf is false.
-        if (!gameObject.activeSelf)
+        if (onTriggerEntered)
         {
             if (collision.gameObject == GameManager.instance.player.gameObject)
             {

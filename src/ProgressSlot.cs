@@ -66,6 +66,7 @@ public class ProgressSlot : MonoBehaviour
 
     void OnEnable()
     {
+        saveData = GameManager.instance.progressDataSystem.LoadData(id);
         UpdateProperties();       
     }
 

@@ -13,6 +13,7 @@ public class AudioSettingsTests : EngineTest
         first.SaveAudioData();
 
         RuntimeManager.GetBus("bus:/MUSIC TRACKS").setVolume(1f);
+        RuntimeManager.GetBus("bus:/DIALOGUE").setMute(false);
         var second = Make<AudioController>("AudioController 2");
         EngineHost.RunFrames(1);
 
@@ -21,6 +22,8 @@ public class AudioSettingsTests : EngineTest
         Assert.False(second.audioData.muteWhenTabbed);
         second.musicBus.getVolume(out float musicVolume);
         Assert.Equal(0.5f, musicVolume);
+        second.dialogueBus.getMute(out bool dialogueMuted);
+        Assert.True(dialogueMuted);
         Assert.Empty(EngineHost.Exceptions);
     }
 

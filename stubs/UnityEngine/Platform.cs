@@ -75,6 +75,7 @@ namespace UnityEngine
             new Resolution { width = 1600, height = 900, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
+        static Screen() { EngineHost.Resetting += () => SetResolution(1920, 1080, FullScreenMode.FullScreenWindow); }
         public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
