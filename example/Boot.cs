@@ -72,6 +72,8 @@ public static class Boot
         loading.Set("loadingScreenImage", loadingImage).Set("percentLoadedText", Child("Percent", loading.transform).AddComponent<TextMeshProUGUI>())
             .Set("MIN_TIME_TO_SHOW", 0.5f);
 
+        BuildDialogueSystem(root.transform);
+
         gameManager.Set("overworldCanvas", overworld).Set("overworldLevelSelectScript", overworld.GetComponent<OverworldLevelSelectScript>())
             .Set("controlMenuHandler", Child("Control Menu", root.transform, false).AddComponent<ControlMenuHandler>())
             .Set("gameCursor", cursor).Set("titleCursor", Child("Title Cursor", root.transform))
@@ -80,6 +82,28 @@ public static class Boot
             .Set("audioController", Child("Audio Controller", root.transform).AddComponent<AudioController>())
             .Set("loadingScreenHandler", loading).Set("levelNameListSO", levels);
     }
+
+    /// The dialogue system GameManager keeps across levels: the box with its portrait and text, the
+    /// voices (PlayVoice falls back to NPC, then Default), source texts in "en", and the player freed
+    /// when a dialogue ends.
+    static void BuildDialogueSystem(Transform parent)
+    {
+        var voices = ScriptableObject.CreateInstance<DialogueVoices>();
+        voices.characterVoices = new[] { Voice("Pandora"), Voice("NPC"), Voice("Default") };
+        var dialogue = Child("Dialogue System", parent).AddComponent<DialogueSystem>();
+        var box = Child("Dialogue Box", dialogue.transform, false);
+        var portrait = Child("Portrait", box.transform).AddComponent<Image>();
+        dialogue.dialogueBox = box;
+        dialogue.language = "en";
+        dialogue.textSfxEventPath = "event:/SFX/Dialogue Text";
+        dialogue.playerCanAnimateEnd = dialogue.playerCanMoveEnd = dialogue.playerCanJumpEnd = dialogue.playerCanShiftEnd = dialogue.playerCanShootEnd = true;
+        dialogue.Set("dialogueVoices", voices).Set("image", portrait).Set("textbox", Child("Text", portrait.transform).AddComponent<TextMeshProUGUI>())
+            .Set("arrowNext", Child("Arrow Next", box.transform, false)).Set("displaySpeed", 0.01f)
+            .Set("dialogueBoxPositions", new[] { Child("Dialogue Box Position", dialogue.transform).transform });
+    }
+
+    static CharacterVoices Voice(string name)
+        => new CharacterVoices { name = name, emotionVoices = new[] { new EmotionVoices { eventPath = "event:/Voices/" + name, emotions = new[] { "Normal" } } } };
 
     /// A level: a solid floor, the checkpoint the player starts at, a camera and the player.
     public static Player BuildLevel()

@@ -951,6 +951,7 @@ public class DialogueSystem : MonoBehaviour {
 					}
 				}
 				otherTagMasterList.Clear ();
+				isModifiedText = false;
 			}
 		}
 		return text;

@@ -104,7 +104,7 @@ namespace Rewired
                 pendingDown.Clear(); pendingUp.Clear();
             };
             EngineHost.FrameEnded += () => { down.Clear(); up.Clear(); };
-            EngineHost.Resetting += () => { held.Clear(); pendingDown.Clear(); pendingUp.Clear(); down.Clear(); up.Clear(); axes.Clear(); };
+            EngineHost.Resetting += () => { held.Clear(); pendingDown.Clear(); pendingUp.Clear(); down.Clear(); up.Clear(); axes.Clear(); controllers.lastActiveController = null; };
         }
 
         /// The host presses or releases an action's button, or sets an axis.
