@@ -120,6 +120,7 @@ public class LoadingScreenHandler : MonoBehaviour
         // Loading only starts after the fade, so the screen is fully covered before the scene
         // changes.
         currentLoadingOperation = SceneManager.LoadSceneAsync(scene);
+        currentLoadingOperation.allowSceneActivation = false;
         isLoading = true;
     }
 
@@ -166,6 +167,7 @@ public class LoadingScreenHandler : MonoBehaviour
         }
         
         currentLoadingOperation = SceneManager.LoadSceneAsync(scene);
+        currentLoadingOperation.allowSceneActivation = false;
         isLoading = true;
     }
 
@@ -174,5 +176,6 @@ public class LoadingScreenHandler : MonoBehaviour
         loadingScreenImage.SetActive(false);
         currentLoadingOperation = null;
         isLoading = false;
+        timeElapsed = 0;
     }
 }

@@ -47,7 +47,7 @@ public class BootTests : EngineTest
         GameManager gameManager = Boot.Start();
         EngineHost.RunFrames(10);
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
         Player player = gameManager.player;
         Assert.True(player.onGround);
 

@@ -185,9 +185,10 @@ namespace UnityEngine
                     else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
                     else if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute)) && ft.Assembly != typeof(object).Assembly
-                        && ft.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(ft))
+                        && !typeof(Delegate).IsAssignableFrom(ft))
                     {
-                        object value = Activator.CreateInstance(ft);
+                        // Without a parameterless constructor the engine still makes one, fields at their defaults.
+                        object value = ft.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ft) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(ft);
                         InitSerializedFields(value, depth + 1);
                         f.SetValue(target, value);
                     }
