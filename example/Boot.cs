@@ -64,6 +64,7 @@ public static class Boot
         var cursor = Child("Cursor", root.transform);
         cursor.AddComponent<CursorHandler>();
         cursor.AddComponent<Image>();
+        cursor.AddComponent<Animator>();
         var overworld = Child("Overworld Canvas", root.transform, false);
         overworld.AddComponent<OverworldLevelSelectScript>().levelNameListSO = levels;
         var loading = Child("Loading Screen", root.transform).AddComponent<LoadingScreenHandler>();
