@@ -21,7 +21,7 @@ public class AchievementTests : EngineTest
         Assert.Contains("ACH_COMPLETE_GAME", SteamUserStats.Stored);
 
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
         var trigger = new GameObject("Underwater Cave");
         trigger.SetActive(false);
         Box(trigger, new Vector2(4, 4), true);

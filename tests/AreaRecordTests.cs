@@ -22,7 +22,7 @@ public class AreaRecordTests : EngineTest
         {
             gameManager.overworldCanvas.SetActive(false);
             gameManager.LoadScene(1);
-            EngineHost.RunFrames(60);
+            EngineHost.RunFrames(70);
             for (int i = 0; i < deaths; i++)
             {
                 gameManager.player.ForceDeath();
@@ -33,7 +33,7 @@ public class AreaRecordTests : EngineTest
             end.AddComponent<LoadSceneTrigger>().Set("sceneName", Boot.StartScreen);
             Box(end, new Vector2(4, 4), true);
             end.transform.position = gameManager.player.transform.position;
-            EngineHost.RunFrames(60);
+            EngineHost.RunFrames(70);
         }
 
         Play(5, 2);

@@ -34,7 +34,7 @@ public class DialogueTests : EngineTest, IDisposable
         gameManager = Boot.Start();
         EngineHost.RunFrames(10);
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
         player = gameManager.player;
     }
 

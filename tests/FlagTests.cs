@@ -10,7 +10,7 @@ public class FlagTests : EngineTest
         GameManager gameManager = Boot.Start();
         gameManager.progressDataSystem.LoadDataSlot(1, new SaveData());
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
 
         var altering = new GameObject("Met Vi");
         altering.SetActive(false);

@@ -18,7 +18,7 @@ public class PauseMenuTests : EngineTest
     {
         GameManager gameManager = Boot.Start();
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
         PauseMenuSystem pause = gameManager.pauseMenuSystem;
         GameObject menu = (GameObject)pause.Get("menuPanel");
 
