@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using Com.LuisPedroFonseca.ProCamera2D;
+using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -119,16 +121,36 @@ public static class Boot
         var dashSoul = Child("Dash Soul", go.transform);
         dashSoul.AddComponent<Animator>();
         shift.Set("dashSoul", dashSoul).Set("directionSelector", Ring("Direction Selector", go.transform))
-            .Set("radialSelector", Ring("Radial Selector", go.transform));
+            .Set("radialSelector", Ring("Radial Selector", go.transform)).Set("shiftDuration", 5f).Set("shiftCooldown", 0.5f)
+            .Set("grayscaleStartDelay", 1f).Set("directionArrow", Arrows("Arrow")).Set("directionArrowColored", Arrows("Arrow Lit"))
+            .Set("deAgeDirectionArrowColored", Arrows("Arrow De-Age"));
+        var audio = Child("Audio", go.transform).AddComponent<AudioManagerActor>();
+        audio.fmodSounds = new[] { new FMODSound { name = "Player_ShiftMode", eventPath = "event:/Player/ShiftMode" } };
+        var snapshot = Child("Ageless Snapshot", go.transform, false).AddComponent<StudioEventEmitter>();
+        snapshot.Params = new[] { new ParamRef { Name = "Intensity" } };
+        shift.Set("audioManagerActor", audio).Set("agelessSnapshot", snapshot);
 
         var shooter = go.AddComponent<PlayerAgeShooter>();
         var bow = Sprite("Bow And Arms", go.transform);
         shooter.bowAndArmsAnim = bow.AddComponent<Animator>();
         shooter.Set("bowAndArmsGO", bow).Set("projectileOrigin", Child("Projectile Origin", bow.transform))
-            .Set("lineRenderer", Child("Line", go.transform).AddComponent<LineRenderer>());
+            .Set("lineRenderer", Child("Line", go.transform).AddComponent<LineRenderer>())
+            .Set("ageProjectile", AgeShotPrefab()).Set("projectileSpeed", 300f).Set("projectileDuration", 1f).Set("projectileMaxPower", 1f);
 
         go.SetActive(true);
         return player;
+    }
+
+    /// The age shot prefab the shooter pools: a small trigger that hits agers, enemies and mounts.
+    static GameObject AgeShotPrefab()
+    {
+        var shot = new GameObject("Age Shot");
+        shot.SetActive(false);
+        shot.AddComponent<SpriteRenderer>();
+        shot.AddComponent<BoxCollider2D>().size = new Vector2(4, 2);
+        shot.GetComponent<BoxCollider2D>().isTrigger = true;
+        shot.AddComponent<AgeShot>().shotCollision = LayerMask.GetMask("Solid", "OneWay", "Interactable", "Destructible", "Glowbug", "Enemy");
+        return shot;
     }
 
     static GameObject Sprite(string name, Transform parent)
@@ -137,6 +159,8 @@ public static class Boot
         go.AddComponent<SpriteRenderer>();
         return go;
     }
+
+    static Sprite[] Arrows(string name) => Enumerable.Range(0, 8).Select(i => new Sprite { name = name + " " + i }).ToArray();
 
     /// The eight direction arrows (or highlights) PlayerShift indexes, hidden until launch mode.
     static GameObject Ring(string name, Transform parent)

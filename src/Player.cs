@@ -167,6 +167,11 @@ public class Player : Actor {
 
 		fsm = StateMachine<States>.Initialize(this);
 
+		// The companion hands itself to GameManager, which outlives the level and so cannot hold it
+		// from the scene; ViSpawner, ViLaunchTrigger and AgeShot find it there.
+		if (isVi)
+			GameManager.instance.vi = this;
+
 		playerShift = GetComponent<PlayerShift>();
 		playerAgeShooter = GetComponent<PlayerAgeShooter>();
 		playerRB2D = GetComponent<Rigidbody2D>();
@@ -388,6 +393,9 @@ public class Player : Actor {
 		Vector2 dir = playerShift != null && !isVi ? new Vector2(playerShift.moveX, playerShift.moveY) : new Vector2(moveX, moveY);
 		if (dir == Vector2.zero)
 			dir = new Vector2((int)Facing, 0);
+		// A toss hands Vi its direction and the dash uses it up, so she stops once the launch ends.
+		if (isVi)
+			moveX = moveY = 0;
 
 		DashDir = dir.normalized;
 		Speed = DashDir * DashSpeed;
