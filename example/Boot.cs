@@ -125,7 +125,7 @@ public static class Boot
             .Set("grayscaleStartDelay", 1f).Set("directionArrow", Arrows("Arrow")).Set("directionArrowColored", Arrows("Arrow Lit"))
             .Set("deAgeDirectionArrowColored", Arrows("Arrow De-Age"));
         var audio = Child("Audio", go.transform).AddComponent<AudioManagerActor>();
-        audio.fmodSounds = new[] { new FMODSound { name = "Player_ShiftMode", eventPath = "event:/Player/ShiftMode" } };
+        audio.fmodSounds = new[] { new FMODSound { name = "Player_ShiftMode" } };
         var snapshot = Child("Ageless Snapshot", go.transform, false).AddComponent<StudioEventEmitter>();
         snapshot.Params = new[] { new ParamRef { Name = "Intensity" } };
         shift.Set("audioManagerActor", audio).Set("agelessSnapshot", snapshot);

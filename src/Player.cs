@@ -638,6 +638,10 @@ public class Player : Actor {
 
 		isDead = true;
 		isSticking = false;
+		// Death ends a time shift at once (PlayerShift skips the reform and fades the snapshot
+		// instantly for a dead player).
+		if (playerShift != null && playerShift.shiftMode)
+			playerShift.ResetShiftMode();
 		GameManager.instance.PlayerDead();
 		fsm.ChangeState(States.Respawn, StateTransition.Overwrite);
 	}
