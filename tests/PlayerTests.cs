@@ -13,7 +13,7 @@ public class PlayerTests : EngineTest
         GameManager gameManager = Boot.Start();
         EngineHost.RunFrames(10);
         gameManager.LoadScene(1);
-        EngineHost.RunFrames(60);
+        EngineHost.RunFrames(70);
         if (scene != null) EngineHost.BuildScene(scene);
         return gameManager.player;
     }
