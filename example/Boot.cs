@@ -159,6 +159,9 @@ public static class Boot
         var bow = Sprite("Bow And Arms", go.transform);
         shooter.bowAndArmsAnim = bow.AddComponent<Animator>();
         shooter.Set("bowAndArmsGO", bow).Set("projectileOrigin", Child("Projectile Origin", bow.transform))
+            .Set("bowArmsArrowWidthTop", Place(Child("Arrow Width Top", bow.transform), new Vector2(0, 1)))
+            .Set("bowArmsArrowWidthBot", Place(Child("Arrow Width Bottom", bow.transform), new Vector2(0, -1)))
+            .Set("line_layer", (LayerMask)LayerMask.GetMask("Ground", "Solid", "Interactable", "Destructible", "Glowbug", "Enemy"))
             .Set("lineRenderer", Child("Line", go.transform).AddComponent<LineRenderer>())
             .Set("ageProjectile", AgeShotPrefab()).Set("projectileSpeed", 300f).Set("projectileDuration", 1f).Set("projectileMaxPower", 1f);
 
@@ -166,7 +169,8 @@ public static class Boot
         return player;
     }
 
-    /// The age shot prefab the shooter pools: a small trigger that hits agers, enemies and mounts.
+    /// The age shot prefab the shooter pools: a small trigger that hits agers, enemies and mounts,
+    /// and the player once reflected or thrown back; the burst it leaves where it ages.
     static GameObject AgeShotPrefab()
     {
         var shot = new GameObject("Age Shot");
@@ -174,8 +178,15 @@ public static class Boot
         shot.AddComponent<SpriteRenderer>();
         shot.AddComponent<BoxCollider2D>().size = new Vector2(4, 2);
         shot.GetComponent<BoxCollider2D>().isTrigger = true;
-        shot.AddComponent<AgeShot>().shotCollision = LayerMask.GetMask("Solid", "OneWay", "Interactable", "Destructible", "Glowbug", "Enemy");
+        shot.AddComponent<AgeShot>().shotCollision = LayerMask.GetMask("Solid", "OneWay", "Interactable", "Destructible", "Glowbug", "Enemy", "Player");
+        shot.GetComponent<AgeShot>().Set("ageParticlePrefab", new GameObject("Age Burst"));
         return shot;
+    }
+
+    static Transform Place(GameObject go, Vector2 localPosition)
+    {
+        go.transform.localPosition = localPosition;
+        return go.transform;
     }
 
     static GameObject Sprite(string name, Transform parent)

@@ -207,7 +207,7 @@ public class PlayerTests : EngineTest
     /// (prompt and aim arrows) and the collider an age shot sends her through a portal by.
     static Player Vi(Vector2 position)
     {
-        var go = new GameObject("Vi") { layer = LayerMask.NameToLayer("Player") };
+        var go = new GameObject("Vi") { layer = LayerMask.NameToLayer("Entities") };
         go.SetActive(false);
         go.transform.position = position;
         go.AddComponent<BoxCollider2D>().size = new Vector2(8, 16);
