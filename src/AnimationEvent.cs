@@ -41,12 +41,12 @@ public class AnimationEvent : MonoBehaviour
 
     private void OnTriggerStay2D(Collider2D collision)
     {
-        if (gameObject.activeSelf)
+        if (!gameObject.activeSelf)
         {
             return;
         }
 
-        if (isOnPlayerTriggered)
+        if (!isOnPlayerTriggered)
         {
             return;
         }

@@ -91,9 +91,27 @@ namespace UnityEngine
             StepInvokes();
             StepCoroutines(Coroutine.Phase.Update);
             Broadcast("LateUpdate");
+            StepVisibility();
             StepCoroutines(Coroutine.Phase.EndOfFrame);
             FrameEnded?.Invoke();
             StepDestroy();
+        }
+
+        /// Rendering: a renderer that an enabled camera starts or stops seeing sends OnBecameVisible
+        /// or OnBecameInvisible to the scripts on its object.
+        static void StepVisibility()
+        {
+            GameObject[] live = LiveObjects().Where(g => g.activeInHierarchy).ToArray();
+            Camera[] cameras = live.SelectMany(g => g.components.OfType<Camera>()).Where(c => c.enabled).ToArray();
+            foreach (GameObject go in live)
+                foreach (Renderer r in go.components.OfType<Renderer>().ToArray())
+                {
+                    bool seen = r.enabled && cameras.Any(c => c.Sees(r.bounds));
+                    if (seen == r.isVisible) continue;
+                    r.isVisible = seen;
+                    foreach (Component c in go.components.ToArray())
+                        if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Send(mb, seen ? "OnBecameVisible" : "OnBecameInvisible");
+                }
         }
 
         internal static void Register(GameObject go)

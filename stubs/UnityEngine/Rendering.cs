@@ -1,5 +1,6 @@
 // Stand-in for the engine's renderers, camera, particles, audio sources and line/trail renderers:
-// holders of what callers set. Nothing is drawn or played.
+// holders of what callers set. Nothing is drawn or played; visibility is the camera's view box
+// (EngineHost sends OnBecameVisible/Invisible) and a playOnAwake source with a clip plays when enabled.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +16,8 @@ namespace UnityEngine
         public int sortingOrder;
         public string sortingLayerName = "Default";
         public int sortingLayerID;
-        public bool isVisible => enabledField && gameObject.activeInHierarchy;
+        /// Seen by an enabled camera at the last frame's end (EngineHost sends OnBecameVisible/Invisible).
+        public bool isVisible { get; internal set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
     }
 
@@ -103,6 +105,13 @@ namespace UnityEngine
             return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         }
         public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
+        /// Whether bounds overlap this camera's orthographic view.
+        internal bool Sees(Bounds b)
+        {
+            float h = orthographicSize, w = h * Screen.width / Math.Max(1, Screen.height);
+            Vector3 d = b.center - transform.position;
+            return Math.Abs(d.x) < w + b.extents.x && Math.Abs(d.y) < h + b.extents.y;
+        }
     }
 
     public class AudioSource : Behaviour
@@ -116,6 +125,8 @@ namespace UnityEngine
         public void Pause() => isPlaying = false;
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
+        // Engine message: a source set to play on awake starts its clip whenever it is enabled.
+        void OnEnable() { if (playOnAwake && clip != null) Play(); }
     }
     public class AudioClip : Object { public float length; }
     public class AudioLowPassFilter : Behaviour { public float cutoffFrequency = 5000f, lowpassResonanceQ = 1f; }
