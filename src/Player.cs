@@ -688,7 +688,7 @@ public class Player : Actor {
 
 	/// <summary>
 	/// Plays the state's animation on both layers of each animator, unless something else is
-	/// showing: the bow after a shot, a spin, a toss, a swap, a mount's own animation.
+	/// showing: the bow after a shot, a spin, a toss, a swap, a portal Vi opens, a mount's own animation.
 	/// </summary>
 	void Animate() {
 		if (!canAnimate || ageShotAnimTimer > 0 || isSpinning || isOnYolk)
@@ -697,7 +697,7 @@ public class Player : Actor {
 			return;
 
 		AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
-		if ((info.IsName("Toss") || info.IsName("SwapFlip")) && info.normalizedTime < 1)
+		if ((info.IsName("Toss") || info.IsName("SwapFlip") || info.IsName("OpenPortal")) && info.normalizedTime < 1)
 			return;
 		hasTossed = false;
 
