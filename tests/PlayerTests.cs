@@ -476,7 +476,7 @@ public class PlayerTests : EngineTest
 
     /// A prime antibody as its prefab holds it, facing left: body, sprite and animator, five-stage
     /// ager, prime shield with its bash range, young shield and range (off while prime), target box.
-    static Antibody PrimeAntibody(Vector2 position)
+    internal static Antibody PrimeAntibody(Vector2 position)
     {
         var go = new GameObject("Antibody") { tag = "Enemy" };
         go.SetActive(false);

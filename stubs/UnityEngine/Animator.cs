@@ -23,7 +23,8 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         class Layer { public string state; public float time, weight = 1f; }
-        readonly List<Layer> layers = new List<Layer> { new Layer() };
+        // Play state is not serialized: a copy starts with its own base layer.
+        [NonSerialized] readonly List<Layer> layers = new List<Layer> { new Layer() };
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public float speed = 1f;
         public AnimatorUpdateMode updateMode;
