@@ -140,6 +140,7 @@ public static class Boot
         player.ground_layer = LayerMask.GetMask("Ground", "Solid");
         player.oneway_layer = LayerMask.GetMask("OneWay");
         player.water_layer = LayerMask.GetMask("Water");
+        player.ionKeyPosition = Child("Ion Key Position", go.transform).transform;
 
         var shift = go.AddComponent<PlayerShift>();
         shift.shiftCursor = Child("Shift Cursor", go.transform, false).transform;

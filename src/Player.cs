@@ -245,7 +245,9 @@ public class Player : Actor {
 		if (ionKey != null && !isVi && !isDead && GameManager.RwGetButtonDown("Interact")) {
 			animator.Play("SwapFlip", 0, 0f);
 			ionSwitch_timer = 0;
+			// A key swaps once: it hides itself and the player lets go of it.
 			ionKey.IonSwitch();
+			ionKey = null;
 		}
 	}
 

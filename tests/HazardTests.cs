@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -45,17 +46,17 @@ public class HazardTests : LevelTest
             Box(reflector, new Vector2(4, 16), false, "Enemy");
             reflector.AddComponent<Reflector>().Set("antibody", antibody);
 
+            // Enemies leave on a respawn; then this wall stops the left beam.
             Box(Child("Wall", null, new Vector2(100, 10)), new Vector2(8, 20), false, "Solid");
             laser = LaserAt("Laser Down", new Vector2(60, 100), -90, 1);
             var debris = Child("Debris", null, Vector2.zero, false);
             debris.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
             debris.AddComponent<GravityObjects>().solid_layer = LayerMask.GetMask("Ground");
-            var go = Child("Laser Platform", null, new Vector2(60, 40));
-            go.SetActive(false);
+            var go = Child("Laser Platform", null, new Vector2(60, 40), false);
             Box(go, new Vector2(32, 8), false, "Destructible");
             go.AddComponent<Animator>();
             platform = go.AddComponent<LaserDestructiblePlatform>().Set("explosionPrefab", Child("Explosion", null, Vector2.zero, false))
-                .Set("destructibleDebris", new System.Collections.Generic.List<GameObject> { debris }).Set("launchDirections", new[] { Vector2.up })
+                .Set("destructibleDebris", new List<GameObject> { debris }).Set("launchDirections", new[] { Vector2.up })
                 .Set("minNumberOfDebrisSpawn", 2).Set("maxNumberOfDebrisSpawn", 2).Set("minLaunchSpeed", 60).Set("maxLaunchSpeed", 60)
                 .Set("minLaunchDuration", 1).Set("maxLaunchDuration", 1).Set("timeUntilDestroyed", 0.5f);
             go.SetActive(true);
@@ -91,7 +92,6 @@ public class HazardTests : LevelTest
         EngineHost.RunFrames(2);
         Assert.True(platform.GetComponent<Collider2D>().enabled);   // the respawn put the platform back
         Assert.Equal(new Vector2(60, 44), BeamEnd(laser));
-
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -126,7 +126,7 @@ public class HazardTests : LevelTest
             plant.Set("empBombPrefab", BombPrefab()).Set("empBombSpawnPos", Child("Spawn Pos", go.transform, new Vector2(0, -8)).transform);
             go.SetActive(true);
         });
-        var pool = (System.Collections.Generic.List<GameObject>)plant.Get("empBombPool");
+        var pool = (List<GameObject>)plant.Get("empBombPool");
         EMPBomb Bomb(int i) => pool[i].GetComponent<EMPBomb>();
         GameObject Blast(int i) => (GameObject)Bomb(i).Get("empBlast");
 

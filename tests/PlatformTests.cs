@@ -93,7 +93,6 @@ public class PlatformTests : LevelTest
         GameObject prompt = null;
         MovingPlantPlat plat = null;
         TwoStageAger ager = null;
-        Transform vine = null;
         Player player = Level(() =>
         {
             elevator = Block("Elevator", new Vector2(36, -4), new Vector2(32, 8), "Ground").gameObject.AddComponent<ElevatorPlatform>();
@@ -116,12 +115,6 @@ public class PlatformTests : LevelTest
             plat.entities_layer = LayerMask.GetMask("Player");
             Block("Plant Stop Left", new Vector2(54.5f, 36), new Vector2(3, 4), "Bumper");
             Block("Plant Stop Right", new Vector2(121, 38), new Vector2(2, 8), "Bumper");
-            var vinePlatform = plant.AddComponent<PlantPlatform>();
-            vinePlatform.plantScript = ager.gameObject;
-            vinePlatform.moveSpeed = 40;
-            vine = vinePlatform.currentPosition = Child("Vine", plant.transform, new Vector2(0, 100)).transform;
-            vinePlatform.youngTransform = Child("Vine Young", plant.transform, new Vector2(0, 60)).transform;
-            vinePlatform.oldTransform = Child("Vine Old", plant.transform, new Vector2(0, 100)).transform;
             plant.SetActive(true);
         });
 
@@ -149,13 +142,87 @@ public class PlatformTests : LevelTest
         Assert.Equal(TwoStageAger.AgeStage.Youngest, ager.ageStage);
         Assert.Equal(x + 32, player.transform.position.x);
         Assert.Equal(50, player.transform.position.y);
-        Assert.Equal(60, vine.localPosition.y);
 
         ager.AddToSlider(1, true);
         EngineHost.RunFrames(30);
         Assert.True(plat.transform.position.x < 104);
         Assert.Equal(plat.transform.position.x, Mathf.Round(plat.transform.position.x));
         Assert.Equal(x + 32 - (104 - plat.transform.position.x), player.transform.position.x);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// A young rhino as its prefab holds it, facing left: body, sprite and animator, five-stage
+    /// ager, top platform, target and kill boxes, and the range it spots food with.
+    static RhinoEnemy YoungRhino(Vector2 position)
+    {
+        var go = new GameObject("Rhino") { tag = "Enemy" };
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<Rigidbody2D>().isKinematic = true;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(24, 16);
+        var rhino = go.AddComponent<RhinoEnemy>();
+        var sprite = Child("Sprite", go.transform, Vector2.zero);
+        sprite.AddComponent<SpriteRenderer>();
+        rhino.animator = sprite.AddComponent<Animator>();
+        rhino.animator.layerNames.AddRange(new[] { "Infant", "Young", "Prime", "Old", "Death" });
+        rhino.SpriteHolder = sprite.transform;
+        rhino.Facing = Facings.Left;
+        rhino.youngSpeed = 10;
+        rhino.hungerSpeed = 40;
+        rhino.fiveStageAger = Child("Ager", go.transform, Vector2.zero).AddComponent<FiveStageAger>()
+            .Set("spriteHolder", sprite).Set("parentGameObject", go).Set("startStage", FiveStageAger.AgeStage.Young);
+        rhino.topCollider = Child("Top", go.transform, new Vector2(0, 7)).AddComponent<EnemyMovingPlatform>();
+        var top = rhino.topCollider.gameObject.AddComponent<BoxCollider2D>();
+        top.size = new Vector2(24, 2);
+        rhino.Set("ignoredColliders", new Collider2D[] { top }).Set("targetBox", Child("Target Box", go.transform, Vector2.zero).AddComponent<BoxCollider2D>())
+            .Set("killBox", Child("Kill Box", go.transform, Vector2.zero, false).AddComponent<BoxCollider2D>());
+        var range = Child("Range", go.transform, new Vector2(-40, 0));
+        Box(range, new Vector2(64, 16), true);
+        range.AddComponent<RhinoTargeting>();
+        rhino.solid_layer = LayerMask.GetMask("Ground", "Solid");
+        rhino.ground_layer = LayerMask.GetMask("Ground");
+        rhino.oneway_layer = LayerMask.GetMask("OneWay");
+        rhino.entities_layer = LayerMask.GetMask("Player");
+        go.SetActive(true);
+        return rhino;
+    }
+
+    [Fact]
+    public void A_young_rhino_eats_a_ripe_plant_which_grows_young_again_and_lowers_its_vine_platform()
+    {
+        RhinoEnemy rhino = null;
+        GameObject bush = null;
+        TwoStageAger ager = null;
+        Transform vine = null;
+        Level(() =>
+        {
+            rhino = YoungRhino(new Vector2(150, 8));
+            bush = new GameObject("Bush") { tag = "Interactable" };
+            bush.SetActive(false);
+            bush.transform.position = new Vector2(100, 8);
+            Box(bush, new Vector2(8, 16), true);
+            ager = Ager(bush, TwoStageAger.AgeStage.Oldest);
+            bush.AddComponent<PlantFood>().twoStageAger = ager;
+            var vinePlatform = bush.AddComponent<PlantPlatform>();
+            vinePlatform.plantScript = ager.gameObject;
+            vinePlatform.moveSpeed = 40;
+            vine = vinePlatform.currentPosition = Child("Vine", bush.transform, new Vector2(0, 100)).transform;
+            vinePlatform.youngTransform = Child("Vine Young", bush.transform, new Vector2(0, 60)).transform;
+            vinePlatform.oldTransform = Child("Vine Old", bush.transform, new Vector2(0, 100)).transform;
+            bush.SetActive(true);
+        });
+        EngineHost.RunFrames(3);
+        rhino.AgeTransitionEndAnimCall();   // the rhino's young transition clip ends
+        RunUntil(() => rhino.isHungry, 60);
+        Assert.Same(bush, rhino.foodTarget);
+        EngineHost.RunFrames(30);
+        Assert.Equal(100, vine.localPosition.y);   // held up while the plant is old
+        RunUntil(() => rhino.isEating, 120);
+        Assert.InRange(rhino.transform.position.x, 100, 120);
+        Assert.Equal(TwoStageAger.AgeStage.Youngest, ager.ageStage);
+        Assert.False(rhino.isHungry);
+        EngineHost.RunFrames(70);
+        Assert.Equal(60, vine.localPosition.y);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
