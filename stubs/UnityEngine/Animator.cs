@@ -43,7 +43,12 @@ namespace UnityEngine
         }
         public int GetLayerIndex(string layerName) => layerNames.IndexOf(layerName);
         public string GetLayerName(int index) => layerNames[index];
-        public void SetLayerWeight(int index, float weight) => At(index).weight = weight;
+        public void SetLayerWeight(int index, float weight)
+        {
+            // The engine logs a bad index and goes on.
+            if (index < 0) Debug.LogError("Invalid Layer Index '" + index + "'");
+            else At(index).weight = weight;
+        }
         public float GetLayerWeight(int index) => At(index).weight;
 
         public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
