@@ -8,7 +8,7 @@ using MonsterLove.StateMachine;
 /// from whoever drives it (a toss, a replay). Each state does its work in its _Update; LateUpdate
 /// then moves the body by Speed in the states that move it, and picks facing and animation.
 /// </summary>
-public class Player : Actor {
+public class Player : Actor, IKillable {
 
 	public enum States {
 		Normal,
