@@ -8,7 +8,7 @@ using MonsterLove.StateMachine;
 /// from whoever drives it (a toss, a replay). Each state does its work in its _Update; LateUpdate
 /// then moves the body by Speed in the states that move it, and picks facing and animation.
 /// </summary>
-public class Player : Actor {
+public class Player : Actor, IKillable {
 
 	public enum States {
 		Normal,
@@ -245,7 +245,9 @@ public class Player : Actor {
 		if (ionKey != null && !isVi && !isDead && GameManager.RwGetButtonDown("Interact")) {
 			animator.Play("SwapFlip", 0, 0f);
 			ionSwitch_timer = 0;
+			// A key swaps once: it hides itself and the player lets go of it.
 			ionKey.IonSwitch();
+			ionKey = null;
 		}
 	}
 
@@ -688,7 +690,7 @@ public class Player : Actor {
 
 	/// <summary>
 	/// Plays the state's animation on both layers of each animator, unless something else is
-	/// showing: the bow after a shot, a spin, a toss, a swap, a mount's own animation.
+	/// showing: the bow after a shot, a spin, a toss, a swap, a portal Vi opens, a mount's own animation.
 	/// </summary>
 	void Animate() {
 		if (!canAnimate || ageShotAnimTimer > 0 || isSpinning || isOnYolk)
@@ -697,7 +699,7 @@ public class Player : Actor {
 			return;
 
 		AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
-		if ((info.IsName("Toss") || info.IsName("SwapFlip")) && info.normalizedTime < 1)
+		if ((info.IsName("Toss") || info.IsName("SwapFlip") || info.IsName("OpenPortal")) && info.normalizedTime < 1)
 			return;
 		hasTossed = false;
 

@@ -23,7 +23,8 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         class Layer { public string state; public float time, weight = 1f; }
-        readonly List<Layer> layers = new List<Layer> { new Layer() };
+        // Play state is not serialized: a copy starts with its own base layer.
+        [NonSerialized] readonly List<Layer> layers = new List<Layer> { new Layer() };
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public float speed = 1f;
         public AnimatorUpdateMode updateMode;
@@ -42,7 +43,12 @@ namespace UnityEngine
         }
         public int GetLayerIndex(string layerName) => layerNames.IndexOf(layerName);
         public string GetLayerName(int index) => layerNames[index];
-        public void SetLayerWeight(int index, float weight) => At(index).weight = weight;
+        public void SetLayerWeight(int index, float weight)
+        {
+            // The engine logs a bad index and goes on.
+            if (index < 0) Debug.LogError("Invalid Layer Index '" + index + "'");
+            else At(index).weight = weight;
+        }
         public float GetLayerWeight(int index) => At(index).weight;
 
         public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
