@@ -1,9 +1,8 @@
 using UnityEngine;
 using Xunit;
-using static AgingScene;
 
 /// The player's age shots, the age cursor and what they age, in the level the start loads.
-public class AgingTests : EngineTest
+public class AgingTests : AgingLevelTest
 {
     /// A ripening plant as its prefab holds it: an interactable trigger with its sprite, a two-stage
     /// ager and the shift properties that hand it to a shot.
@@ -12,8 +11,7 @@ public class AgingTests : EngineTest
         var go = new GameObject("Plant") { tag = "Interactable" };
         go.transform.position = position;
         Box(go, new Vector2(8, 16), true, "Interactable");
-        Child("Sprite", go.transform, Vector2.zero).AddComponent<Animator>();
-        var ager = TwoStageAger(go, stage);
+        var ager = Ager(go, stage);
         var properties = go.AddComponent<ShiftProperties>();
         properties.twoStageAger = ager;
         properties.mainBody = go;
@@ -21,7 +19,7 @@ public class AgingTests : EngineTest
         return ager;
     }
 
-    /// A five-stage creature: a solid body on the enemy layer with its sprite, ager and shift properties.
+    /// A five-stage creature: a body on the enemy layer with its sprite, ager and shift properties.
     static FiveStageAger Creature(Vector2 position, FiveStageAger.AgeStage stage)
     {
         var go = new GameObject("Creature") { tag = "Enemy" };
@@ -30,7 +28,7 @@ public class AgingTests : EngineTest
         var sprite = Child("Sprite", go.transform, Vector2.zero);
         sprite.AddComponent<SpriteRenderer>();
         sprite.AddComponent<Animator>();
-        var ager = FiveStageAger(go, sprite, stage);
+        var ager = StageAger(go, sprite, stage);
         var properties = go.AddComponent<ShiftProperties>();
         properties.fiveStageAger = ager;
         properties.mainBody = go;
@@ -77,11 +75,11 @@ public class AgingTests : EngineTest
         Assert.True(GameManager.instance.isUsingController);
 
         // The stick points 10 degrees up; the bow turns in 15 degree steps, which alone would fly over the plant.
-        Buttons.SetAxis("Aim X", Mathf.Cos(10 * Mathf.Deg2Rad));
-        Buttons.SetAxis("Aim Y", Mathf.Sin(10 * Mathf.Deg2Rad));
-        Buttons.SetAxis("Age", 1);
+        Input.SetAxis("Aim X", Mathf.Cos(10 * Mathf.Deg2Rad));
+        Input.SetAxis("Aim Y", Mathf.Sin(10 * Mathf.Deg2Rad));
+        Input.SetAxis("Age", 1);
         EngineHost.RunFrames(5);
-        Buttons.SetAxis("Age", 0);
+        Input.SetAxis("Age", 0);
         RunUntil(() => plant.ageStage == TwoStageAger.AgeStage.Oldest, 60);
         Assert.Equal(TwoStageAger.AgeStage.Oldest, plant.ageStage);
         Assert.Empty(EngineHost.Exceptions);
@@ -128,7 +126,7 @@ public class AgingTests : EngineTest
         Player player = Level(() =>
         {
             new GameObject("Audio Manager").AddComponent<AudioManager>().fmodSounds = new[] { new FMODSound { name = "CursorClick", eventPath = "event:/UI/CursorClick" } };
-            plant = Plant(new Vector2(60, 8), TwoStageAger.AgeStage.Youngest);
+            plant = Plant(new Vector2(60, 8), TwoStageAger.AgeStage.Youngest).Set("ageMeter_increment_value", 2f);
             var area = Child("Age Area", plant.parentGameObject.transform, Vector2.zero);
             area.tag = "AgeAoe";
             Box(area, new Vector2(24, 24), true);
@@ -149,10 +147,10 @@ public class AgingTests : EngineTest
         Assert.True(plant.readyToAge);
         Assert.Equal("Open 1", cursor.GetComponent<SpriteRenderer>().sprite.name);
 
-        Buttons.Press("Age");
+        Input.Press("Age");
         RunUntil(() => plant.ageStage == TwoStageAger.AgeStage.Oldest, 120);
         Assert.Equal(TwoStageAger.AgeStage.Oldest, plant.ageStage);
-        Buttons.Release("Age");
+        Input.Release("Age");
         EngineHost.RunFrames(1);
         Assert.False(plant.tickUp);
 

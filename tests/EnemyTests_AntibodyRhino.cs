@@ -1,9 +1,8 @@
 using UnityEngine;
 using Xunit;
-using static AgingScene;
 
 /// The antibody and the rhino at one age each, in the level the start loads.
-public class AntibodyRhinoTests : EngineTest
+public class AntibodyRhinoTests : AgingLevelTest
 {
     [Fact]
     public void An_old_antibody_throws_its_shield_at_the_player_in_range_and_the_shield_breaks_on_a_wall()
@@ -18,9 +17,9 @@ public class AntibodyRhinoTests : EngineTest
         EngineHost.RunFrames(60);
         Assert.True(antibody.animator.GetCurrentAnimatorStateInfo(0).IsName("Old"));   // the player is out of range
 
-        Buttons.SetAxis("Horizontal", 1);
+        Input.SetAxis("Horizontal", 1);
         RunUntil(() => player.transform.position.x >= 24);
-        Buttons.SetAxis("Horizontal", 0);
+        Input.SetAxis("Horizontal", 0);
         RunUntil(() => antibody.animator.GetCurrentAnimatorStateInfo(0).IsName("OldShieldThrow"), 60);
         Assert.True(antibody.animator.GetCurrentAnimatorStateInfo(0).IsName("OldShieldThrow"));
         // The throw animation's events take the shield out, then let it go.
@@ -66,7 +65,7 @@ public class AntibodyRhinoTests : EngineTest
         go.AddComponent<SpriteRenderer>();
         var debris = Prefab("Rubble");
         debris.AddComponent<SpriteRenderer>();
-        AgingScene.Box(debris, new Vector2(2, 2));
+        Box(debris, new Vector2(2, 2));
         debris.AddComponent<GravityObjects>().solid_layer = LayerMask.GetMask("Ground");
         return go.AddComponent<Destructibles>().Set("destructibleDebris", new System.Collections.Generic.List<GameObject> { debris })
             .Set("minNumberOfDebrisSpawn", 2).Set("maxNumberOfDebrisSpawn", 2).Set("launchDirections", new[] { new Vector2(-1, 1) })

@@ -204,7 +204,8 @@ public class PlayerTests : EngineTest
     }
 
     /// The companion as her prefab holds her: a Player marked isVi with a sprite, her launch trigger
-    /// (prompt and aim arrows) and the collider an age shot sends her through a portal by.
+    /// (prompt and aim arrows) and the collider an age shot sends her through a portal by; her body
+    /// is on the entities layer, which age shots pass.
     static Player Vi(Vector2 position)
     {
         var go = new GameObject("Vi") { layer = LayerMask.NameToLayer("Entities") };

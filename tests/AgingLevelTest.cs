@@ -1,30 +1,20 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// The level the start loads, and the agers and enemies built into it as their prefabs hold them.
-public static class AgingScene
+/// The start's level with agers and enemies built into it as their prefabs hold them, and the
+/// player's aim and shot.
+public abstract class AgingLevelTest : LevelTest
 {
-    public static Rewired.Player Buttons => Rewired.ReInput.players.GetPlayer(0);
-
-    /// The start's level, loaded through GameManager, with the test's own objects built into it.
-    public static Player Level(System.Action scene)
+    /// The level; enemies take up their stage a frame after they wake.
+    protected static new Player Level(System.Action scene)
     {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        EngineHost.BuildScene(scene);
-        EngineHost.RunFrames(2);   // enemies take up their stage a frame after they wake
-        return gameManager.player;
-    }
-
-    public static void RunUntil(System.Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
+        Player player = LevelTest.Level(scene);
+        EngineHost.RunFrames(2);
+        return player;
     }
 
     /// Aims the mouse at a world point, with the camera on the player as it follows them.
-    public static void AimAt(Player player, Vector2 point)
+    protected static void AimAt(Player player, Vector2 point)
     {
         Camera camera = Camera.main;
         camera.transform.position = new Vector3(player.transform.position.x, player.transform.position.y, -10);
@@ -32,33 +22,15 @@ public static class AgingScene
     }
 
     /// Draws the bow with the action held for a few frames and lets go.
-    public static void Shoot(string action)
+    protected static void Shoot(string action)
     {
-        Buttons.Press(action);
+        Input.Press(action);
         EngineHost.RunFrames(5);
-        Buttons.Release(action);
-    }
-
-    public static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        go.SetActive(active);
-        return go;
-    }
-
-    public static BoxCollider2D Box(GameObject go, Vector2 size, bool trigger = false, string layer = null)
-    {
-        var box = go.AddComponent<BoxCollider2D>();
-        box.size = size;
-        box.isTrigger = trigger;
-        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
-        return box;
+        Input.Release(action);
     }
 
     /// A prefab: an active object kept out of play, as an asset is, until it is instantiated.
-    public static GameObject Prefab(string name)
+    protected static GameObject Prefab(string name)
     {
         var assets = new GameObject(name + " Asset");
         assets.SetActive(false);
@@ -66,7 +38,7 @@ public static class AgingScene
     }
 
     /// A particle prefab: a sprite that fades out and switches itself off.
-    public static GameObject ParticlePrefab(string name)
+    protected static GameObject ParticlePrefab(string name)
     {
         var go = Prefab(name);
         go.AddComponent<SpriteRenderer>();
@@ -77,7 +49,7 @@ public static class AgingScene
     /// An antibody as its prefab holds it, facing left: body, sprite and animator, shift
     /// properties and five-stage ager, prime shield with its bash range, young shield with its
     /// range, target box, and the throw origin and shield it throws when old.
-    public static Antibody Antibody(Vector2 position, FiveStageAger.AgeStage stage)
+    protected static Antibody Antibody(Vector2 position, FiveStageAger.AgeStage stage)
     {
         var go = new GameObject("Antibody") { tag = "Enemy" };
         go.transform.position = position;
@@ -89,7 +61,7 @@ public static class AgingScene
         antibody.animator = sprite.AddComponent<Animator>();
         antibody.SpriteHolder = sprite.transform;
         antibody.Facing = Facings.Left;
-        antibody.fiveStageAger = FiveStageAger(go, sprite, stage);
+        antibody.fiveStageAger = StageAger(go, sprite, stage);
         var properties = go.AddComponent<ShiftProperties>();
         properties.fiveStageAger = antibody.fiveStageAger;
         properties.mainBody = go;
@@ -107,8 +79,7 @@ public static class AgingScene
         youngRange.AddComponent<AntibodyYoungShieldRange>().antibody = antibody;
 
         var thrown = Prefab("Thrown Shield");
-        thrown.layer = LayerMask.NameToLayer("OneWay");
-        var thrownBox = Box(thrown, new Vector2(16, 4));
+        var thrownBox = Box(thrown, new Vector2(16, 4), false, "OneWay");
         var throw_ = thrown.AddComponent<AntibodyShieldThrow>();
         throw_.Set("ignoredColliders", new Collider2D[] { thrownBox });
         throw_.sprite = Child("Sprite", thrown.transform, Vector2.zero).AddComponent<SpriteRenderer>();
@@ -132,7 +103,7 @@ public static class AgingScene
 
     /// A rhino as its prefab holds it, facing left: body, sprite and animator, shift properties and
     /// five-stage ager, top platform, target box, kill box and the targeting range ahead of it.
-    public static RhinoEnemy Rhino(Vector2 position, FiveStageAger.AgeStage stage)
+    protected static RhinoEnemy Rhino(Vector2 position, FiveStageAger.AgeStage stage)
     {
         var go = new GameObject("Rhino") { tag = "Enemy" };
         go.transform.position = position;
@@ -145,7 +116,7 @@ public static class AgingScene
         rhino.animator.layerNames.AddRange(new[] { "Infant", "Young", "Prime", "Old" });   // a layer a stage
         rhino.SpriteHolder = sprite.transform;
         rhino.Facing = Facings.Left;
-        rhino.fiveStageAger = FiveStageAger(go, sprite, stage);
+        rhino.fiveStageAger = StageAger(go, sprite, stage);
         var properties = go.AddComponent<ShiftProperties>();
         properties.fiveStageAger = rhino.fiveStageAger;
         properties.mainBody = go;
@@ -175,31 +146,13 @@ public static class AgingScene
 
     /// A five-stage ager beside the body it ages: the body's sprite animator, an age and a de-age
     /// meter, each filled by one full-power shot.
-    public static FiveStageAger FiveStageAger(GameObject body, GameObject sprite, FiveStageAger.AgeStage stage)
+    protected static FiveStageAger StageAger(GameObject body, GameObject sprite, FiveStageAger.AgeStage stage)
     {
         var ager = Child("Ager", body.transform, Vector2.zero).AddComponent<FiveStageAger>();
         ager.ageMeterSlider = Meter("Age Meter", ager.transform);
         ager.deAgeMeterSlider = Meter("De-Age Meter", ager.transform);
         ager.Set("spriteHolder", sprite).Set("parentGameObject", body).Set("startStage", stage)
             .Set("ageMeterMaxValue", 1f).Set("deAgeMeterMaxValue", 1f).Set("decayValue", 0.1f);
-        return ager;
-    }
-
-    /// A two-stage ager: its sprite and meter animators and a meter whose fill turns with the stage.
-    public static TwoStageAger TwoStageAger(GameObject body, TwoStageAger.AgeStage stage)
-    {
-        var go = Child("Ager", body.transform, Vector2.zero);
-        go.SetActive(false);
-        var ager = go.AddComponent<TwoStageAger>();
-        ager.parentGameObject = body;
-        ager.ageSprite = body.GetComponentInChildren<Animator>().gameObject;
-        ager.ageMeter = Child("Meter", go.transform, Vector2.zero);
-        ager.ageMeter.AddComponent<Animator>();
-        ager.ageMeter_slider = ager.ageMeter.AddComponent<Slider>();
-        var fill = Child("Fill", Child("Fill Area", ager.ageMeter.transform, Vector2.zero).transform, Vector2.zero).AddComponent<Image>();
-        ager.Set("startStage", stage).Set("ageMeterFill", fill).Set("ageMeter_max_value", 1f)
-            .Set("ageMeter_increment_value", 1f).Set("ageMeter_decay_value", 0.1f);
-        go.SetActive(true);
         return ager;
     }
 }
