@@ -94,8 +94,17 @@ public class SpectreBoss : MonoBehaviour {
 			fsm.ChangeState(States.Stunned);
 	}
 
+	/// <summary>
+	/// Lets go of what was switched off or freed, and of a player whose hold time ran out.
+	/// </summary>
 	void Greed_LateUpdate() {
-		if (grabbedGO != null)
+		if (grabbedGO == null)
+			return;
+
+		Actor actor = grabbedGO.GetComponent<Actor>();
+		if (!grabbedGO.activeInHierarchy || (actor != null && !actor.isGrabbed) || (actor is Player player && player.ionSwitch_timer <= 0))
+			Greed_Exit();
+		else
 			grabbedGO.transform.position = grabPoint.position;
 	}
 
