@@ -78,7 +78,13 @@ namespace MonsterLove.StateMachine
                 component.StopCoroutine(transition);
                 transition = null;
             }
-            object exit = hasState ? Invoke(state, "Exit") : null;
+            // The new state is current while the old one exits (its _Exit may ask where it goes).
+            bool had = hasState;
+            T old = state;
+            lastState = had ? old : newState;
+            state = newState;
+            hasState = true;
+            object exit = had ? Invoke(old, "Exit") : null;
             if (exit is IEnumerator exitRoutine && component.gameObject.activeInHierarchy)
             {
                 transition = ExitThenEnter(exitRoutine, newState);
@@ -102,9 +108,6 @@ namespace MonsterLove.StateMachine
 
         void Enter(T newState)
         {
-            lastState = hasState ? state : newState;
-            state = newState;
-            hasState = true;
             object enter = Invoke(newState, "Enter");
             if (enter is IEnumerator enterRoutine && component.gameObject.activeInHierarchy) component.StartCoroutine(enterRoutine);
             Changed?.Invoke(newState);
