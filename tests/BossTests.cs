@@ -6,20 +6,8 @@ using UnityEngine;
 using Xunit;
 
 /// The bosses' jobs, in the level the start loads, with input pressed through Rewired.
-public class BossTests : EngineTest
+public class BossTests : LevelTest
 {
-    static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
-
-    static Player Level(System.Action scene)
-    {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        EngineHost.BuildScene(scene);
-        return gameManager.player;
-    }
-
     /// Runs frames, letting the clips' events fire after each, until done or maxFrames.
     static void Run(int maxFrames, System.Func<bool> done = null, System.Action clips = null)
     {
@@ -28,15 +16,6 @@ public class BossTests : EngineTest
             EngineHost.RunFrames(1);
             clips?.Invoke();
         }
-    }
-
-    static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        go.SetActive(active);
-        return go;
     }
 
     static T Zone<T>(string name, Vector2 position, Vector2 size) where T : Component

@@ -3,34 +3,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// Dart bird, glowbug and whale jobs, each in the start's level with the enemy built as its prefab holds it.
-public class EnemyTests_DartBirdGlowbugWhale : EngineTest
+public class EnemyTests_DartBirdGlowbugWhale : LevelTest
 {
-    static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
-
-    static Player Level(System.Action scene)
-    {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        EngineHost.BuildScene(scene);
-        return gameManager.player;
-    }
-
-    static void RunUntil(System.Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
-    }
-
-    static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        go.SetActive(active);
-        return go;
-    }
-
     static T Trigger<T>(string name, Transform parent, Vector2 localPosition, Vector2 size, bool active = true) where T : Component
     {
         var go = Child(name, parent, localPosition, active);

@@ -5,33 +5,12 @@ using Xunit;
 
 /// The tree, spider and chaser jobs and their small kin, each in the start's level with the
 /// enemy built as its prefab holds it.
-public class TreeSpiderChaserEnemyTests : EngineTest
+public class TreeSpiderChaserEnemyTests : LevelTest
 {
-    static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
-
-    static Player Level(Action scene)
-    {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        EngineHost.BuildScene(scene);
-        return gameManager.player;
-    }
-
     static void RunUntil(Func<bool> done, int maxFrames = 300)
     {
         for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
         Assert.True(done());
-    }
-
-    static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        go.SetActive(active);
-        return go;
     }
 
     /// Prefab assets are live in no scene: they wait under an inactive holder until instantiated.
@@ -198,13 +177,6 @@ public class TreeSpiderChaserEnemyTests : EngineTest
         Assert.Equal(Player.States.Normal, player.fsm.State);
         RunUntil(() => player.isDead, 40);
         Assert.Empty(EngineHost.Exceptions);
-    }
-
-    static T Trigger<T>(string name, Vector2 position, Vector2 size) where T : Component
-    {
-        T component = Make<T>(name, position);
-        Box(component.gameObject, size, true);
-        return component;
     }
 
     /// The chaser as its prefab holds it: a trigger body that runs on the ground, its animated

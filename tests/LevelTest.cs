@@ -21,6 +21,13 @@ public abstract class LevelTest : EngineTest
         for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
     }
 
+    protected static T Trigger<T>(string name, Vector2 position, Vector2 size) where T : Component
+    {
+        T component = Make<T>(name, position);
+        Box(component.gameObject, size, true);
+        return component;
+    }
+
     protected static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
     {
         var go = new GameObject(name);

@@ -3,33 +3,8 @@ using UnityStandardAssets.ImageEffects;
 using Xunit;
 
 /// The player's own jobs, from the level the start loads, with input pressed through Rewired.
-public class PlayerTests : EngineTest
+public class PlayerTests : LevelTest
 {
-    static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
-
-    /// The start's level, loaded through GameManager, with the test's own objects built into it.
-    static Player Level(System.Action scene = null)
-    {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        if (scene != null) EngineHost.BuildScene(scene);
-        return gameManager.player;
-    }
-
-    static void RunUntil(System.Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
-    }
-
-    static T Trigger<T>(string name, Vector2 position, Vector2 size) where T : Component
-    {
-        T component = Make<T>(name, position);
-        Box(component.gameObject, size, true);
-        return component;
-    }
-
     [Fact]
     public void The_player_ducks_runs_jumps_falls_into_water_swims_and_jumps_out()
     {
@@ -338,15 +313,6 @@ public class PlayerTests : EngineTest
         Assert.True(player.canMove);
         Assert.False(player.canShift);
         Assert.Empty(EngineHost.Exceptions);
-    }
-
-    static GameObject Child(string name, Transform parent, Vector2 localPosition, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        go.SetActive(active);
-        return go;
     }
 
     /// A prime whale as its prefab holds it: body, sprite and animator, top platform, five-stage

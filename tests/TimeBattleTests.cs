@@ -6,32 +6,8 @@ using Xunit;
 
 /// Time battles in the start's level: the countdown, its portals, the companion's recorded track
 /// and the portals the replayed companion opens.
-public class TimeBattleTests : EngineTest
+public class TimeBattleTests : LevelTest
 {
-    static Rewired.Player Input => Rewired.ReInput.players.GetPlayer(0);
-
-    static Player Level(System.Action scene)
-    {
-        GameManager gameManager = Boot.Start();
-        EngineHost.RunFrames(10);
-        gameManager.LoadScene(1);
-        EngineHost.RunFrames(70);
-        EngineHost.BuildScene(scene);
-        return gameManager.player;
-    }
-
-    static void RunUntil(System.Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
-    }
-
-    static T Trigger<T>(string name, Vector2 position, Vector2 size) where T : Component
-    {
-        T component = Make<T>(name, position);
-        Box(component.gameObject, size, true);
-        return component;
-    }
-
     /// The countdown on its hidden slider: presets of 1 to 5 s, the last half second draining twice as fast.
     static TimeBattleManager Manager()
     {
