@@ -65,7 +65,7 @@ public class SaveSlotTests : EngineTest
 
         empty.GetComponent<Button>().Press();
         Assert.Equal(1, PlayerPrefs.GetInt("LastSaveSlot"));
-        Assert.NotNull(gameManager.progressDataSystem.LoadData(1));
+        Assert.NotNull(Make<ProgressDataSystem>("Fresh").LoadData(1));
         Assert.False(musicLayer.activeSelf);
 
         used.GetComponent<Button>().Press();
