@@ -6,7 +6,7 @@ public class AgingTests : AgingLevelTest
 {
     /// A ripening plant as its prefab holds it: an interactable trigger with its sprite, a two-stage
     /// ager and the shift properties that hand it to a shot.
-    static TwoStageAger Plant(Vector2 position, TwoStageAger.AgeStage stage)
+    internal static TwoStageAger Plant(Vector2 position, TwoStageAger.AgeStage stage)
     {
         var go = new GameObject("Plant") { tag = "Interactable" };
         go.transform.position = position;

@@ -441,6 +441,55 @@ public class PlayerTests : LevelTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
+    [Fact]
+    public void A_player_with_the_riding_shooter_mounts_a_whale_ages_a_plant_from_it_and_jumps_off()
+    {
+        WhaleEnemy whale = null;
+        TwoStageAger plant = null;
+        Player player = Level(() =>
+        {
+            Box(Make<Transform>("Sea", new Vector2(200, 15)).gameObject, new Vector2(100, 30), true, "Water");
+            whale = Whale(new Vector2(175, 20));
+            plant = AgingTests.Plant(new Vector2(240, 40), TwoStageAger.AgeStage.Youngest);
+        });
+        // The prefab variant: PlayerAgeShooter stays on (Player, whale and cursor read it) but unchecked,
+        // and PlayerAgeShooterRiding holds the same bow, origin, line and shot.
+        PlayerAgeShooter shooter = player.playerAgeShooter;
+        player.gameObject.SetActive(false);
+        shooter.enabled = false;
+        var riding = player.gameObject.AddComponent<PlayerAgeShooterRiding>();
+        foreach (string field in new[] { "bowAndArmsGO", "projectileOrigin", "bowArmsArrowWidthTop", "bowArmsArrowWidthBot", "line_layer", "lineRenderer", "ageProjectile", "projectileSpeed", "projectileDuration", "projectileMaxPower" })
+            riding.Set(field, shooter.Get(field));
+        riding.bowAndArmsAnim = shooter.bowAndArmsAnim;
+        player.gameObject.SetActive(true);
+
+        Input.SetAxis("Horizontal", 1);
+        RunUntil(() => whale.ridePrompt.activeSelf);
+        Input.SetAxis("Horizontal", 0);
+        Input.Press("Interact");
+        EngineHost.RunFrames(3);
+        Input.Release("Interact");
+        Assert.Equal(Player.States.Riding, player.fsm.State);
+
+        Camera.main.transform.position = new Vector3(player.transform.position.x, player.transform.position.y, -10);
+        Rewired.ReInput.controllers.Mouse.screenPosition = Camera.main.WorldToScreenPoint(plant.transform.position);
+        Input.Press("Age");
+        EngineHost.RunFrames(5);
+        Input.Release("Age");
+        EngineHost.RunFrames(1);
+        AgeShot shot = Object.FindObjectOfType<AgeShot>();
+        Assert.Equal((Vector2)riding.Get("projectileOriginRidingPosition"), (Vector2)shot.transform.position);   // left from the rider on the whale
+        RunUntil(() => plant.ageStage == TwoStageAger.AgeStage.Oldest, 60);
+        Assert.Equal(TwoStageAger.AgeStage.Oldest, plant.ageStage);
+        Assert.Same(whale.transform, player.transform.parent);
+
+        Input.Press("Jump");
+        EngineHost.RunFrames(3);
+        Assert.Equal(Player.States.Normal, player.fsm.State);
+        Assert.Null(player.transform.parent);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
     /// A prime antibody as its prefab holds it, facing left: body, sprite and animator, five-stage
     /// ager, prime shield with its bash range, young shield and range (off while prime), target box.
     internal static Antibody PrimeAntibody(Vector2 position)
