@@ -46,7 +46,6 @@ public static class Boot
 
     public static void BuildBootScene()
     {
-        new GameObject("EventSystem").AddComponent<EventSystem>();
         Camera();
 
         var levels = ScriptableObject.CreateInstance<LevelNameListSO>();
@@ -55,12 +54,15 @@ public static class Boot
 
         var root = new GameObject("GameManager");
         var gameManager = root.AddComponent<GameManager>();
+        // Kept with GameManager across loads: PauseMenuSystem looks it up once.
+        Child("EventSystem", root.transform).AddComponent<EventSystem>();
         root.AddComponent<AchievementManager>();
         root.AddComponent<AreaRecordManager>();
         Child("ProgressDataSystem", root.transform).AddComponent<ProgressDataSystem>();
         var pause = Child("PauseMenuSystem", root.transform).AddComponent<PauseMenuSystem>();
         pause.Set("menuPanel", Child("Pause Panel", pause.transform, false)).Set("backgroundGO", Child("Pause Background", pause.transform, false))
             .Set("pauseMenuCursor", Child("Pause Cursor", pause.transform, false));
+        gameManager.graphicsMenuHandler = BuildGraphicsMenu(pause.transform);
         var fader = Child("ScreenFader", root.transform).AddComponent<ScreenFader>();
         fader.FadeImage = fader.gameObject.AddComponent<Image>();
         var cursor = Child("Cursor", root.transform);
@@ -84,6 +86,18 @@ public static class Boot
             .Set("mainMenuBGMHandler", Child("Main Menu BGM", root.transform).AddComponent<MainMenuBGMHandler>())
             .Set("audioController", Child("Audio Controller", root.transform).AddComponent<AudioController>())
             .Set("loadingScreenHandler", loading).Set("levelNameListSO", levels);
+    }
+
+    /// The graphics panel of the pause menu: the dropdowns it fills and the keep-changes popup
+    /// with its countdown; GameManager applies the kept settings through it at launch.
+    static GraphicsMenuHandler BuildGraphicsMenu(Transform pause)
+    {
+        var panel = Child("Graphics Panel", pause, false);
+        panel.AddComponent<PauseMenuController>();
+        var popup = Child("Keep Changes Popup", panel.transform, false);
+        return panel.AddComponent<GraphicsMenuHandler>().Set("resolutionDropdown", Child("Resolution", panel.transform).AddComponent<TMP_Dropdown>())
+            .Set("windowModeDropdown", Child("Window Mode", panel.transform).AddComponent<TMP_Dropdown>())
+            .Set("popupPanel", popup).Set("popupPanelTextbox", Child("Countdown", popup.transform).AddComponent<TextMeshProUGUI>());
     }
 
     /// The dialogue system GameManager keeps across levels: the box with its portrait and text, the
@@ -111,7 +125,6 @@ public static class Boot
     /// A level: a solid floor, the checkpoint the player starts at, a camera and the player.
     public static Player BuildLevel()
     {
-        new GameObject("EventSystem").AddComponent<EventSystem>();
         Camera();
         var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
         floor.transform.position = new Vector2(0, -10);
@@ -136,8 +149,8 @@ public static class Boot
         var player = go.AddComponent<Player>();
         player.animator = Sprite("Sprite", go.transform).AddComponent<Animator>();
         player.animator2 = Sprite("Sprite 2", go.transform).AddComponent<Animator>();
-        player.solid_layer = LayerMask.GetMask("Ground", "Solid");
-        player.ground_layer = LayerMask.GetMask("Ground", "Solid");
+        player.solid_layer = LayerMask.GetMask("Ground", "Solid", "DeathGround");
+        player.ground_layer = LayerMask.GetMask("Ground", "Solid", "DeathGround");
         player.oneway_layer = LayerMask.GetMask("OneWay");
         player.water_layer = LayerMask.GetMask("Water");
         player.ionKeyPosition = Child("Ion Key Position", go.transform).transform;

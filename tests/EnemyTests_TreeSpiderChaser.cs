@@ -7,12 +7,6 @@ using Xunit;
 /// enemy built as its prefab holds it.
 public class TreeSpiderChaserEnemyTests : LevelTest
 {
-    static void RunUntil(Func<bool> done, int maxFrames = 300)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrames(1);
-        Assert.True(done());
-    }
-
     /// Prefab assets are live in no scene: they wait under an inactive holder until instantiated.
     static GameObject Prefab(string name)
     {

@@ -5,19 +5,14 @@ using Xunit;
 public class GraphicsSettingsTests : EngineTest
 {
     [Fact]
-    public void Applied_graphics_revert_after_the_countdown_unless_kept_and_kept_ones_are_stored()
+    public void Applied_graphics_revert_after_the_countdown_unless_kept_and_kept_ones_are_applied_at_the_next_launch()
     {
         GameManager gameManager = Boot.Start();
-        var panel = new GameObject("Graphics Panel");
-        panel.SetActive(false);
-        panel.transform.SetParent(gameManager.pauseMenuSystem.transform, false);
-        var pauseMenuController = panel.AddComponent<PauseMenuController>();
-        var graphics = panel.AddComponent<GraphicsMenuHandler>();
-        TMP_Dropdown resolution = Make<TMP_Dropdown>("Resolution", default, panel.transform), mode = Make<TMP_Dropdown>("Window Mode", default, panel.transform);
-        var popup = new GameObject("Keep Changes Popup");
-        popup.SetActive(false);
-        var countdown = Make<TextMeshProUGUI>("Countdown");
-        graphics.Set("resolutionDropdown", resolution).Set("windowModeDropdown", mode).Set("popupPanel", popup).Set("popupPanelTextbox", countdown);
+        GraphicsMenuHandler graphics = gameManager.graphicsMenuHandler;
+        GameObject panel = graphics.gameObject, popup = (GameObject)graphics.Get("popupPanel");
+        var pauseMenuController = panel.GetComponent<PauseMenuController>();
+        TMP_Dropdown resolution = (TMP_Dropdown)graphics.Get("resolutionDropdown"), mode = (TMP_Dropdown)graphics.Get("windowModeDropdown");
+        var countdown = (TextMeshProUGUI)graphics.Get("popupPanelTextbox");
         panel.SetActive(true);
         EngineHost.RunFrames(1);
 
@@ -46,5 +41,13 @@ public class GraphicsSettingsTests : EngineTest
         Assert.Equal(900, PlayerPrefs.GetInt("ResolutionHeight"));
         Assert.Equal((int)FullScreenMode.FullScreenWindow, PlayerPrefs.GetInt("FullScreenMode"));
         Assert.Empty(EngineHost.Exceptions);
+
+        // The next launch applies what was kept.
+        EngineHost.Reset();
+        Application.persistentDataPath = dataPath;
+        Assert.Equal(1920, Screen.width);
+        Boot.Start();
+        Assert.Equal(1600, Screen.width);
+        Assert.Equal(900, Screen.height);
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -35,11 +36,16 @@ public class PauseMenuTests : EngineTest
         back.onClick.AddListener(() => options.SetActive(false));
         options.AddComponent<PauseMenuButtonController>().Set("prevPanel", menu).Set("triggeredButton", back);
 
+        pause.eventSystem.firstSelectedGameObject = controlsButton.gameObject;
+
         Time.timeScale = 0.5f;
         Tap("Start");
         Assert.Equal(0f, Time.timeScale);
         Assert.True(gameManager.isPaused);
         Assert.True(menu.activeSelf);
+        // The boot scene's EventSystem outlives the level load and takes the selection.
+        Assert.Same(pause.eventSystem, EventSystem.current);
+        Assert.Same(controlsButton.gameObject, EventSystem.current.currentSelectedGameObject);
 
         controlsButton.Press();
         Assert.True(controls.activeSelf);

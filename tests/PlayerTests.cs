@@ -99,10 +99,16 @@ public class PlayerTests : LevelTest
         Player player = Level(() =>
         {
             Trigger<DeathZone>("Death Zone", new Vector2(60, 20), new Vector2(60, 40));
-            Trigger<KillBox>("Spikes", new Vector2(50, 4), new Vector2(8, 8));
+            Box(Make<Transform>("Death Ground", new Vector2(50, 2)).gameObject, new Vector2(8, 4), false, "DeathGround");
+            Trigger<KillBox>("Spikes", new Vector2(50, 8), new Vector2(6, 8));
         });
+        // Death ground stops the living player; he dies on the spikes on top of it.
         Input.SetAxis("Horizontal", 1);
+        EngineHost.RunFrames(60);
+        Assert.Equal(42, player.transform.position.x);
+        Input.Press("Jump");
         RunUntil(() => player.isGhost);
+        Input.Release("Jump");
         Assert.False(player.isDead);
         Assert.Equal(Player.States.Normal, player.fsm.State);
 
