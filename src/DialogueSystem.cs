@@ -635,10 +635,10 @@ public class DialogueSystem : MonoBehaviour {
 			}
 
 			// Remembers which dialogue finished so GameManager can track progress through
-			// cutscenes.
-			GameManager.instance.level = level;
-			GameManager.instance.scene = scene;
-			GameManager.instance.number = number;
+			// cutscenes; the area record and the gates read it as the checkpoint.
+			GameManager.instance.level = GameManager.instance.cpLevel = level;
+			GameManager.instance.scene = GameManager.instance.cpScene = scene;
+			GameManager.instance.cpNumber = GameManager.instance.number = number;
 		}
 	}
 

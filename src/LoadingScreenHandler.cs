@@ -120,7 +120,7 @@ public class LoadingScreenHandler : MonoBehaviour
         // Loading only starts after the fade, so the screen is fully covered before the scene
         // changes.
         currentLoadingOperation = SceneManager.LoadSceneAsync(scene);
-        currentLoadingOperation.allowSceneActivation = false;
+        if (currentLoadingOperation != null) currentLoadingOperation.allowSceneActivation = false;
         isLoading = true;
     }
 
@@ -167,7 +167,7 @@ public class LoadingScreenHandler : MonoBehaviour
         }
         
         currentLoadingOperation = SceneManager.LoadSceneAsync(scene);
-        currentLoadingOperation.allowSceneActivation = false;
+        if (currentLoadingOperation != null) currentLoadingOperation.allowSceneActivation = false;
         isLoading = true;
     }
 

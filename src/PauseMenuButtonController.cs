@@ -56,10 +56,10 @@ public class PauseMenuButtonController : MonoBehaviour
                 // Back only works while paused (timeScale 0) or in the scene at build index 0.
                 if (Time.timeScale == 0 || UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 0)
                 {
-                    // The sound plays at the player's position, so GameManager.instance.player
-                    // must exist.
+                    // The sound plays at the player's position, or at the origin where there is
+                    // no player (the start screen).
                     FMODUnity.RuntimeManager.PlayOneShot(GameManager.instance.backButtonEventPath,
-                    GameManager.instance.player.transform.position);
+                    GameManager.instance.player != null ? GameManager.instance.player.transform.position : Vector3.zero);
                     // Hiding this panel is left to the button's listeners. This script never
                     // deactivates itself.
                     triggeredButton.onClick.Invoke();

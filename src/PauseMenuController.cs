@@ -50,7 +50,7 @@ public class PauseMenuController : MonoBehaviour
                 if (Time.timeScale == 0 || UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 0)
                 {
                     FMODUnity.RuntimeManager.PlayOneShot(GameManager.instance.backButtonEventPath,
-                    GameManager.instance.player.transform.position);
+                    GameManager.instance.player != null ? GameManager.instance.player.transform.position : Vector3.zero);
                     // The rest of Update still runs this frame after the object is deactivated.
                     // Selection recovery below runs before the panel stops updating.
                     gameObject.SetActive(false);

@@ -1298,7 +1298,7 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
                                 {
                                     if (Mathf.Abs(Speed.x) != primeSpeed)
                                     {
-                                        if (Mathf.Abs(Speed.x) > youngSpeed)
+                                        if (Mathf.Abs(Speed.x) > primeSpeed)
                                         {
                                             Speed.x = Calc.Approach(Speed.x, (int)Facing * primeSpeed, RunDecelerate * Time.deltaTime);
                                         }

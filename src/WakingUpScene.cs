@@ -40,6 +40,8 @@ public class WakingUpScene : MonoBehaviour
 
     [SerializeField] bool isFading;
 
+    [SerializeField] bool isReloading;
+
     [SerializeField] int loadToScene;
 
     [SerializeField] float secondsUntilLoadScene;
@@ -65,7 +67,9 @@ public class WakingUpScene : MonoBehaviour
 
     private void OnDisable()
     {
-        player.GetComponent<Player>().enabled = true;
+        // The player may already be gone when the scene unloads.
+        if (player != null)
+            player.GetComponent<Player>().enabled = true;
     }
 
     // Update is called once per frame
@@ -99,9 +103,11 @@ public class WakingUpScene : MonoBehaviour
             return;
         }
 
-        // The death check is skipped at stage 0, so the first prompt can always be reached.
-        if (eventValue != 0 && currentValue < playerDeathValue)
+        // The death check is skipped at stage 0, so the first prompt can always be reached. The
+        // player dies and the scene reloads once.
+        if (eventValue != 0 && currentValue < playerDeathValue && !isReloading)
         {
+            isReloading = true;
             player.Die();
             StartCoroutine(LoadScene());
         }

@@ -98,4 +98,20 @@ public class AntibodyRhinoTests : AgingLevelTest
         Assert.All(rubble, r => Assert.True(r.transform.position.x < 55));   // scattered the way it was launched
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void A_prime_rhino_out_of_sight_walks_at_its_speed_easing_down_from_faster_and_snapping_up_from_slower()
+    {
+        RhinoEnemy rhino = null;
+        Level(() => rhino = Rhino(new Vector2(-100, 8), FiveStageAger.AgeStage.Prime));
+        rhino.youngSpeed = 5;
+        rhino.primeSpeed = 30;
+        rhino.Speed.x = -60;
+        EngineHost.RunFrames(1);
+        Assert.Equal(-60 + 400 / 60f, rhino.Speed.x, 2);
+        rhino.Speed.x = -10;
+        EngineHost.RunFrames(1);
+        Assert.Equal(-30, rhino.Speed.x);
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }

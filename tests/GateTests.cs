@@ -80,6 +80,48 @@ public class GateTests : LevelTest
     }
 
     [Fact]
+    public void A_finished_cutscene_is_progress_a_gate_at_or_below_it_opens_for_good_and_the_level_entered_again_resumes_its_saved_run()
+    {
+        ButterflyGate gate = null;
+        Component[] animated = null;
+        Player player = Level(() =>
+        {
+            var go = new GameObject("Butterfly Gate") { layer = LayerMask.NameToLayer("Solid") };
+            go.SetActive(false);
+            go.transform.position = new Vector2(100, 24);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(8, 48);
+            go.AddComponent<Animator>();
+            gate = go.AddComponent<ButterflyGate>().Set("butterflyKeys", new System.Collections.Generic.List<Transform>())
+                .Set("doorLevel", "Intro Pandora").Set("doorScene", 1).Set("doorNumber", 1f);
+            var branch = Child("Branch", go.transform, Vector2.zero).AddComponent<Animator>().gameObject.AddComponent<ButterflyGateBranch>().Set("butterflyGate", gate);
+            animated = new Component[] { branch, gate };
+            go.SetActive(true);
+            Trigger<Cutscene>("Cutscene", new Vector2(0, 8), new Vector2(16, 16)).Set("level", "Intro Pandora").Set("scene", 1).Set("number", 1);
+        });
+        void Run(int frames) { for (int i = 0; i < frames; i++) { EngineHost.RunFrames(1); Clips(animated); } }
+        void Tap(int frames) { Input.Press("Interact"); Run(1); Input.Release("Interact"); Run(frames); }
+
+        Run(60);
+        Tap(120);
+        Tap(30);
+        Assert.False(DialogueSystem.instance.dialogueBox.activeSelf);
+        Assert.False(gate.isUnlocked);
+        player.Die();
+        Run(90);
+        Assert.True(gate.isForeverUnlocked);
+        Assert.False(gate.GetComponent<Collider2D>().enabled);
+
+        GameManager gameManager = GameManager.instance;
+        gameManager.progressDataSystem.saveData.lastSavedTimer = 42;
+        gameManager.progressDataSystem.saveData.lastSavedDeath = 3;
+        gameManager.LoadScene(1);
+        EngineHost.RunFrames(70);
+        Assert.InRange(gameManager.areaRecordManager.stopWatch, 42, 43);
+        Assert.Equal(3, gameManager.areaRecordManager.deathCounter);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void An_ion_swapper_freezes_a_creature_and_its_key_swaps_the_player_with_it_and_the_rooms()
     {
         Antibody antibody = null;

@@ -67,4 +67,32 @@ public class PauseMenuTests : EngineTest
         Assert.False(gameManager.isPaused);
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void UICancel_steps_back_from_the_title_screens_panels_where_there_is_no_player()
+    {
+        GameManager gameManager = Boot.Start();
+        EngineHost.RunFrames(1);
+        Transform pause = gameManager.pauseMenuSystem.transform;
+        var title = new GameObject("Title Panel");
+        var controls = new GameObject("Controls Panel");
+        controls.transform.SetParent(pause, false);
+        controls.AddComponent<PauseMenuController>().Set("prevPanel", title);
+        var options = new GameObject("Options Panel");
+        options.transform.SetParent(pause, false);
+        var back = Make<Button>("Back", default, options.transform);
+        back.onClick.AddListener(() => options.SetActive(false));
+        options.AddComponent<PauseMenuButtonController>().Set("prevPanel", title).Set("triggeredButton", back);
+
+        foreach (GameObject panel in new[] { controls, options })
+        {
+            title.SetActive(false);
+            controls.SetActive(panel == controls);
+            options.SetActive(panel == options);
+            Tap("UICancel");
+            Assert.False(panel.activeSelf);
+            Assert.True(title.activeSelf);
+        }
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }

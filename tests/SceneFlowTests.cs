@@ -57,6 +57,16 @@ public class SceneFlowTests : EngineTest
     }
 
     [Fact]
+    public void A_scene_name_not_in_the_build_is_logged_and_nothing_loads()
+    {
+        GameManager gameManager = Boot.Start();
+        gameManager.LoadScene("Intro Pandroa");
+        Assert.Equal(-1, FramesUntilSceneChanges(120));
+        Assert.Contains(Debug.Lines, l => l.StartsWith("Error: Scene 'Intro Pandroa'"));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void Showcase_mode_returns_to_scene_0_with_a_new_save_after_idle_time_and_on_digit_0()
     {
         GameManager gameManager = Boot.Start();

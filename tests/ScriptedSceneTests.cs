@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -121,6 +122,34 @@ public class ScriptedSceneTests : EngineTest, IDisposable
         Assert.True(campfire.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Large"));
         RunUntil(() => !ui.activeSelf, 60);
         Assert.True(player.enabled);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void Waking_up_too_slowly_kills_the_player_and_reloads_the_level_once()
+    {
+        GameObject prompt = null;
+        Player player = LoadRoom(p =>
+        {
+            Dialogue(p, "Campfire", "wait:0.2");
+            prompt = UI("Prompt", false);
+            var ui = UI("Waking Up");
+            ui.AddComponent<RectTransform>();
+            ui.AddComponent<WakingUpScene>().Set("level", "Campfire").Set("eventValue", -1).Set("currentValue", 3f).Set("playerDeathValue", 0.5f)
+                .Set("playerAnimations", new[] { "Sleep", "Stir" }).Set("decayValue", new[] { 1f, 20f }).Set("thresholdValue", new[] { 2f, 3f, 4.5f })
+                .Set("promptValue", new[] { 1f, 1f }).Set("waitDuration", new[] { 0f, 5f }).Set("fadeScreenDuration", 0.5f)
+                .Set("fadeScreen", UI("Fade Screen")).Set("promptImage", prompt).Set("player", p)
+                .Set("loadToScene", SceneManager.GetSceneByName("Test Room").buildIndex).Set("secondsUntilLoadScene", 0.5f);
+        });
+        EngineHost.RunFrames(45);
+        Tap("Age");
+        RunUntil(() => prompt.activeSelf);
+        Tap("Jump");
+        RunUntil(() => player.isDead, 30);
+
+        RunUntil(() => GameManager.instance.player != player, 300);
+        EngineHost.RunFrames(60);
+        Assert.Single(Debug.Lines, l => l == "GameManager LoadScene: " + SceneManager.GetActiveScene().buildIndex);
         Assert.Empty(EngineHost.Exceptions);
     }
 

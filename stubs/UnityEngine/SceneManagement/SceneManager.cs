@@ -53,6 +53,7 @@ namespace UnityEngine.SceneManagement
         }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= EngineHost.sceneNames.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded because it has not been added to the build settings"); return null; }
             var op = new AsyncOperation { sceneIndex = sceneBuildIndex };
             EngineHost.loads.Add(op);
             return op;
