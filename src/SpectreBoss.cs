@@ -1,11 +1,13 @@
+using System.Collections.Generic;
 using MonsterLove.StateMachine;
 using UnityEngine;
 
 /// <summary>
-/// The Spectre boss, in one sin at a time. Its colliders and shots serve it: Greed grabs what its
-/// GreedCollider touches and holds it at grabPoint, Gluttony sucks actors and shots toward it,
-/// Pride teleports beside the player and pushes them along pushDirection. A glowbug bomb or blast
-/// stuns it for stunDuration, after which it returns to the sin it was in.
+/// The Spectre boss, in one sin at a time. Its colliders and shots serve it: Envy fires pooled
+/// EnvyShots at the player every shotCD seconds, Greed grabs what its GreedCollider touches and
+/// holds it at grabPoint, Gluttony sucks actors and shots toward it, Pride teleports beside the
+/// player and pushes them along pushDirection. A glowbug bomb or blast stuns it for stunDuration,
+/// after which it returns to the sin it was in.
 /// </summary>
 public class SpectreBoss : MonoBehaviour {
 
@@ -22,6 +24,14 @@ public class SpectreBoss : MonoBehaviour {
 
 	[Header("Facing Direction")]
 	public Facings Facing = Facings.Right;
+
+	[Header("Envy Properties")]
+	[SerializeField] private GameObject shotPrefab;
+	[SerializeField] private List<GameObject> envyShotPool = new List<GameObject>();
+	[SerializeField] private float shotCD;
+	[SerializeField] private float shotTimer;
+	[SerializeField] private float shotSpeed;
+	[SerializeField] private float shotDuration;
 
 	[Header("Gluttony Properties")]
 	public Vector2 suckSpeed;
@@ -92,6 +102,45 @@ public class SpectreBoss : MonoBehaviour {
 
 		if (fsm.State != States.Stunned)
 			fsm.ChangeState(States.Stunned);
+	}
+
+	/// <summary>
+	/// Fires a shot every shotCD seconds while time is not frozen.
+	/// </summary>
+	void Envy_Update() {
+		if (GameManager.instance.isTimeFrozen)
+			return;
+
+		if (shotTimer > 0)
+			shotTimer -= Time.deltaTime;
+		else {
+			shotTimer = shotCD;
+			EnvyShooting();
+		}
+	}
+
+	/// <summary>
+	/// Takes the first inactive shot from the pool, or adds a new one when none is free, and fires
+	/// it from the boss at the player.
+	/// </summary>
+	public void EnvyShooting() {
+		GameObject pool = envyShotPool.Find(g => !g.activeSelf);
+
+		if (pool == null) {
+			pool = Instantiate(shotPrefab);
+			envyShotPool.Add(pool);
+		}
+
+		EnvyShot shot = pool.GetComponent<EnvyShot>();
+		shot.spectreBoss = this;
+		shot.shotSpeed = shotSpeed;
+		shot.shotDuration = shotDuration;
+
+		Vector2 toPlayer = GameManager.instance.player.transform.position - transform.position;
+		pool.transform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(toPlayer.y, toPlayer.x) * Mathf.Rad2Deg);
+		pool.transform.position = transform.position;
+
+		pool.SetActive(true);
 	}
 
 	/// <summary>

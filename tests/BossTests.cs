@@ -287,7 +287,7 @@ public class BossTests : LevelTest
         boss.suckSpeed = new Vector2(60, 60);
         boss.suckProjectileSpeed = 80;
         boss.Set("startState", SpectreBoss.States.Gluttony).Set("grabPoint", Child("Grab Point", go.transform, Vector2.zero).transform)
-            .Set("pushSpeed", 200f).Set("stunDuration", 1f);
+            .Set("pushSpeed", 200f).Set("stunDuration", 1f).Set("shotCD", 0.5f).Set("shotSpeed", 120f).Set("shotDuration", 3f);
         var suck = Child("Suck", go.transform, Vector2.zero);
         var range = suck.AddComponent<CircleCollider2D>();
         range.radius = 70;
@@ -340,6 +340,7 @@ public class BossTests : LevelTest
             bomb.glowBugBlastPrefab = blast;
             envy = Shot<EnvyShot>("Envy Shot", LayerMask.GetMask("Ground", "Solid", "Player"), 120);
             envy.spectreBoss = boss;
+            boss.Set("shotPrefab", envy.gameObject);
             Part("Pride", null, new Vector2(60, 8), new Vector2(8, 16)).AddComponent<PrideTeleportTrigger>().Set("spectreBoss", boss).Set("pushDirection", Vector2.left)
                 .Set("teleportPos", Child("Pride Teleport", null, new Vector2(80, 40)).transform);
             Box(Child("Wall", null, new Vector2(-60, 20)), new Vector2(8, 40), false, "Solid");
@@ -390,18 +391,29 @@ public class BossTests : LevelTest
         Assert.Equal(Player.States.Normal, player.fsm.State);
         Assert.Equal(8, player.transform.position.y);
 
-        // Envy's shot flies past the boss and kills the player.
+        // Envy fires shot after shot from the boss at the player; the first passes through the
+        // boss and kills him. Frozen time holds the shooting, and the other sins fire none.
+        var shots = (List<GameObject>)boss.Get("envyShotPool");
+        Assert.Empty(shots);
         Sin(SpectreBoss.States.Envy);
-        envy.shotSpeed = 120;
-        Fire(envy, boss.transform.position, player.transform.position);
-        Run(30, () => player.isDead);
+        Run(120, () => player.isDead);
         Assert.True(player.isDead);
-        Assert.False(envy.gameObject.activeSelf);
         Assert.Contains("ProjectileShake", ProCamera2DShake.Instance.ShakesPlayed);
+        Assert.False(Assert.Single(shots).activeSelf);
         Run(60, () => !player.isDead);
+        Run(60);
+        Assert.True(shots.Count(g => g.activeSelf) >= 2);
+        GameManager.instance.isTimeFrozen = true;
+        int fired = shots.Count;
+        Vector3[] at = shots.Select(g => g.transform.position).ToArray();
+        Run(60);
+        Assert.Equal(at, shots.Select(g => g.transform.position));
+        GameManager.instance.isTimeFrozen = false;
+        Sin(SpectreBoss.States.Pride);
+        Run(300, () => shots.All(g => !g.activeSelf) && !player.isDead);
+        Assert.Equal(fired, shots.Count);
 
         // Pride appears beside the player who steps on its trigger and pushes them off to the wall.
-        Sin(SpectreBoss.States.Pride);
         Input.SetAxis("Horizontal", 1);
         Run(60, () => player.fsm.State == Player.States.SpectrePush);
         Input.SetAxis("Horizontal", 0);
@@ -410,6 +422,7 @@ public class BossTests : LevelTest
         Run(60, () => player.fsm.State != Player.States.SpectrePush);
         Assert.Equal(Player.States.Normal, player.fsm.State);
         Assert.Equal(-52, player.transform.position.x);
+        Assert.Equal(fired, shots.Count);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
