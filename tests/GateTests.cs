@@ -32,6 +32,21 @@ public class GateTests : LevelTest
         }
     }
 
+    /// A butterfly gate as its prefab holds it, left inactive for the caller to finish: a solid
+    /// body with its animator and two branches.
+    static ButterflyGate Gate(out ButterflyGateBranch[] branches)
+    {
+        var go = new GameObject("Butterfly Gate") { layer = LayerMask.NameToLayer("Solid") };
+        go.SetActive(false);
+        go.transform.position = new Vector2(100, 24);
+        go.AddComponent<BoxCollider2D>().size = new Vector2(8, 48);
+        go.AddComponent<Animator>();
+        var gate = go.AddComponent<ButterflyGate>();
+        branches = new[] { new Vector2(0, 20), new Vector2(0, -20) }
+            .Select(p => Child("Branch", go.transform, p).AddComponent<Animator>().gameObject.AddComponent<ButterflyGateBranch>().Set("butterflyGate", gate)).ToArray();
+        return gate;
+    }
+
     [Fact]
     public void Touching_every_butterfly_key_opens_the_gate_and_passing_it_keeps_it_open_after_a_death()
     {
@@ -40,18 +55,11 @@ public class GateTests : LevelTest
         Component[] animated = null;
         Player player = Level(() =>
         {
-            var go = new GameObject("Butterfly Gate") { layer = LayerMask.NameToLayer("Solid") };
-            go.SetActive(false);
-            go.transform.position = new Vector2(100, 24);
-            go.AddComponent<BoxCollider2D>().size = new Vector2(8, 48);
-            go.AddComponent<Animator>();
-            gate = go.AddComponent<ButterflyGate>();
-            var branches = new[] { new Vector2(0, 20), new Vector2(0, -20) }
-                .Select(p => Child("Branch", go.transform, p).AddComponent<Animator>().gameObject.AddComponent<ButterflyGateBranch>().Set("butterflyGate", gate)).ToArray();
-            keys = new[] { Key(go.transform, new Vector2(-6, 10), new Vector2(30, 8)), Key(go.transform, new Vector2(-6, -10), new Vector2(60, 8)) };
+            gate = Gate(out ButterflyGateBranch[] branches);
+            keys = new[] { Key(gate.transform, new Vector2(-6, 10), new Vector2(30, 8)), Key(gate.transform, new Vector2(-6, -10), new Vector2(60, 8)) };
             gate.Set("butterflyKeys", keys.Select(k => k.transform).ToList());
             animated = branches.Concat<Component>(keys).Append(gate).ToArray();
-            go.SetActive(true);
+            gate.gameObject.SetActive(true);
             Box(Make<ButterflyGateTrigger>("Gate Trigger", new Vector2(115, 8)).gameObject, new Vector2(4, 16), true).GetComponent<ButterflyGateTrigger>().Set("butterflyGate", gate);
             Box(Make<KillBox>("Spikes", new Vector2(150, 4)).gameObject, new Vector2(8, 8), true);
         });
@@ -86,16 +94,10 @@ public class GateTests : LevelTest
         Component[] animated = null;
         Player player = Level(() =>
         {
-            var go = new GameObject("Butterfly Gate") { layer = LayerMask.NameToLayer("Solid") };
-            go.SetActive(false);
-            go.transform.position = new Vector2(100, 24);
-            go.AddComponent<BoxCollider2D>().size = new Vector2(8, 48);
-            go.AddComponent<Animator>();
-            gate = go.AddComponent<ButterflyGate>().Set("butterflyKeys", new System.Collections.Generic.List<Transform>())
+            gate = Gate(out ButterflyGateBranch[] branches).Set("butterflyKeys", new System.Collections.Generic.List<Transform>())
                 .Set("doorLevel", "Intro Pandora").Set("doorScene", 1).Set("doorNumber", 1f);
-            var branch = Child("Branch", go.transform, Vector2.zero).AddComponent<Animator>().gameObject.AddComponent<ButterflyGateBranch>().Set("butterflyGate", gate);
-            animated = new Component[] { branch, gate };
-            go.SetActive(true);
+            animated = branches.Append<Component>(gate).ToArray();
+            gate.gameObject.SetActive(true);
             Trigger<Cutscene>("Cutscene", new Vector2(0, 8), new Vector2(16, 16)).Set("level", "Intro Pandora").Set("scene", 1).Set("number", 1);
         });
         void Run(int frames) { for (int i = 0; i < frames; i++) { EngineHost.RunFrames(1); Clips(animated); } }
