@@ -60,10 +60,12 @@ public class AchievementManager : MonoBehaviour
 
     private void CheckNpcAchievement()
     {
+        remnantIndex = GameManager.instance.progressDataSystem.saveData.npcData.FindIndex(n => n.npcLevel == "Remnant");
+        vestigeIndex = GameManager.instance.progressDataSystem.saveData.npcData.FindIndex(n => n.npcLevel == "Vestige");
         // Adds the NPC counts of both levels; the combined achievement needs at least 15 in total,
         // e.g. 6 + 9.
-        if (GameManager.instance.progressDataSystem.saveData.npcData[remnantIndex].npcIds.Count +
-            GameManager.instance.progressDataSystem.saveData.npcData[vestigeIndex].npcIds.Count >= 15)
+        if ((remnantIndex >= 0 ? GameManager.instance.progressDataSystem.saveData.npcData[remnantIndex].npcIds.Count : 0) +
+            (vestigeIndex >= 0 ? GameManager.instance.progressDataSystem.saveData.npcData[vestigeIndex].npcIds.Count : 0) >= 15)
         {
             SteamUserStats.SetAchievement("ACH_SOCIAL_ALL");
             SteamUserStats.StoreStats();

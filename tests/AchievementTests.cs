@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,6 +31,11 @@ public class AchievementTests : EngineTest
         trigger.SetActive(true);
         EngineHost.RunFrames(2);
         Assert.Contains("ACH_CAVE", SteamUserStats.Stored);
+
+        // Nine Vestige NPCs met and none in Remnant are not the fifteen the combined one needs.
+        gameManager.progressDataSystem.saveData.npcData.Add(new NPCData { npcLevel = "Vestige", npcIds = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8 } });
+        gameManager.achievementManager.NpcAchievement("Vestige", 9);
+        Assert.DoesNotContain("ACH_SOCIAL_ALL", SteamUserStats.Stored);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
