@@ -75,7 +75,7 @@ public class AgeOrbScene : MonoBehaviour
     void OnTriggerEnter2D(Collider2D collision)
     {
         //If player triggers this script
-       if(collision.gameObject == GameManager.instance.player.gameObject)
+       if(collision.gameObject == GameManager.instance.player.gameObject && !isTriggered)
         {
             //Activate dialogue
             ActivationText();

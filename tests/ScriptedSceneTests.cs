@@ -209,6 +209,16 @@ public class ScriptedSceneTests : EngineTest, IDisposable
         Assert.True(part.GetCurrentAnimatorStateInfo(0).IsName("Awaken"));
         EngineHost.RunFrames(40);
         Assert.Equal(1f, white.GetComponent<Image>().color.a);
+
+        // Left and entered again after the answer, the orb shows no textbox it could not close.
+        Transform player = GameManager.instance.player.transform;
+        Vector3 inside = player.position;
+        player.position = inside + new Vector3(40, 0);
+        EngineHost.RunFrames(2);
+        player.position = inside;
+        EngineHost.RunFrames(2);
+        Assert.False(textbox.activeSelf || prompt.activeSelf);
+        Assert.True(white.GetComponent<FadeScreen>().enabled);
         Assert.Empty(EngineHost.Exceptions);
     }
 
