@@ -1893,7 +1893,7 @@ public class Antibody : Stage5Enemy
     {
         if (throwShieldPool != null && antibodyShieldThrow != null)
         {
-            if (!antibodyShieldThrow.isLaunched && !throwShieldPool.activeSelf)
+            if (!antibodyShieldThrow.isLaunched && throwShieldPool.activeSelf)
             {
                 antibodyShieldThrow.DisableSelf();
             }
