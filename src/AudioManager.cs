@@ -42,6 +42,12 @@ public class AudioManager : MonoBehaviour
         }
     }
 
+    void OnDestroy(){
+        foreach(FMODSound s in fmodSounds){
+            s.fmodSoundEvent.release();
+        }
+    }
+
     // FMOD PLAYBACK
 
     public void Play(string name, bool overwrite) {
@@ -133,7 +139,7 @@ public class AudioManager : MonoBehaviour
         }
         foreach(KeyValuePair<string,float> p in parameter){
             // Parameters are set through FMODSound, whose code is not shown. For one-shot calls
-            // they are set on the stored instance, not on the one-shot event.
+            // they are set on the one-shot event itself.
             s.SetParameter(p.Key, p.Value);
         }
         PLAYBACK_STATE playbackState;
@@ -164,12 +170,17 @@ public class AudioManager : MonoBehaviour
             Debug.LogWarning("Sound: " + name + " not found");
             return;
         }
+        EventInstance oneShot = RuntimeManager.CreateInstance(s.eventPath);
         foreach(KeyValuePair<string,float> p in parameter){
-            s.SetParameter(p.Key,p.Value);
+            oneShot.setParameterValue(p.Key,p.Value);
         }
         PLAYBACK_STATE playbackState;
         s.fmodSoundEvent.getPlaybackState(out playbackState);
-        if((playbackState != PLAYBACK_STATE.STOPPED && overwrite) || playbackState == PLAYBACK_STATE.STOPPED) RuntimeManager.PlayOneShot(s.eventPath,vector3);
+        if((playbackState != PLAYBACK_STATE.STOPPED && overwrite) || playbackState == PLAYBACK_STATE.STOPPED){
+            oneShot.set3DAttributes(RuntimeUtils.To3DAttributes(vector3));
+            oneShot.start();
+        }
+        oneShot.release();
     }
 
     public void ParameterPlayOneShotAttached(string name, bool overwrite, GameObject attachedGO, Dictionary<string,float> parameter){
@@ -178,12 +189,17 @@ public class AudioManager : MonoBehaviour
             Debug.LogWarning("Sound: " + name + " not found");
             return;
         }
+        EventInstance oneShot = RuntimeManager.CreateInstance(s.eventPath);
         foreach(KeyValuePair<string,float> p in parameter){
-            s.SetParameter(p.Key, p.Value);
+            oneShot.setParameterValue(p.Key, p.Value);
         }
         PLAYBACK_STATE playbackState;
         s.fmodSoundEvent.getPlaybackState(out playbackState);
-        if((playbackState != PLAYBACK_STATE.STOPPED && overwrite) || playbackState == PLAYBACK_STATE.STOPPED) RuntimeManager.PlayOneShotAttached(s.eventPath,attachedGO);
+        if((playbackState != PLAYBACK_STATE.STOPPED && overwrite) || playbackState == PLAYBACK_STATE.STOPPED){
+            RuntimeManager.AttachInstanceToGameObject(oneShot, attachedGO.transform, attachedGO.GetComponent<Rigidbody2D>());
+            oneShot.start();
+        }
+        oneShot.release();
     }
 
     public void Stop(string name){

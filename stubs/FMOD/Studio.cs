@@ -1,5 +1,5 @@
 // Stand-in for the FMOD audio engine and its Unity integration (plain, no sound): event
-// instances keep their playback state, pause, parameters, pitch, volume and 3D attachment; buses
+// instances keep their playback state, pause, parameters, pitch, volume and 3D position and attachment; buses
 // keep volume and mute; RuntimeManager creates instances, records one-shots and hands out buses.
 using System;
 using System.Collections.Generic;
@@ -8,6 +8,7 @@ using UnityEngine;
 namespace FMOD
 {
     public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_EVENT_NOTFOUND }
+    public struct ATTRIBUTES_3D { public Vector3 position; }
 }
 
 namespace FMOD.Studio
@@ -26,6 +27,7 @@ namespace FMOD.Studio
             public float volume = 1f, pitch = 1f;
             public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
             public Transform attachedTo;
+            public Vector3 position;
         }
         internal State state;
         internal EventInstance(string path) { state = new State { path = path }; }
@@ -48,6 +50,7 @@ namespace FMOD.Studio
             state = isValid() ? this.state.playback : PLAYBACK_STATE.STOPPED;
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(s => s.position = attributes.position);
         public RESULT setPaused(bool paused) => Do(s => s.paused = paused);
         public RESULT getPaused(out bool paused)
         {
@@ -152,6 +155,11 @@ namespace FMODUnity
         public static void PlayOneShot(string path, Vector3 position) => OneShots.Add((path, position));
         public static void PlayOneShotAttached(string path, GameObject gameObject) => OneShots.Add((path, gameObject.transform.position));
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody2D rigidBody2D) => instance.attach(transform);
+    }
+
+    public static class RuntimeUtils
+    {
+        public static FMOD.ATTRIBUTES_3D To3DAttributes(Vector3 position) => new FMOD.ATTRIBUTES_3D { position = position };
     }
 
     [Serializable]
