@@ -94,6 +94,7 @@ public class Chaser : Actor
     private IEnumerator moveFromTo;
     [SerializeField]
     private IEnumerator[] moveFromToParts;
+    private Coroutine reformCoroutine;
     [SerializeField]
     private int waitDurationOnPlayerRespawn;
 
@@ -349,6 +350,11 @@ public class Chaser : Actor
 
         if (isReforming == true)
         {
+            if (reformCoroutine != null)
+            {
+                StopCoroutine(reformCoroutine);
+            }
+
             if (moveFromTo != null)
             {
                 StopCoroutine(moveFromTo);
@@ -373,7 +379,7 @@ public class Chaser : Actor
                 partsReformed = 0;
             }
 
-            StartCoroutine(ReformAtPos(true, reformTime, false));
+            reformCoroutine = StartCoroutine(ReformAtPos(true, reformTime, false));
         }
     }
 
@@ -430,7 +436,7 @@ public class Chaser : Actor
         if (isReforming == true)
         {
             reformLocation = reformLocations[reformLocationCtr];
-            StartCoroutine(ReformAtPos(false, 0f, false));
+            reformCoroutine = StartCoroutine(ReformAtPos(false, 0f, false));
         }
                
         yield return new WaitForSeconds(waitDurationOnPlayerRespawn);
@@ -562,7 +568,7 @@ public class Chaser : Actor
         
         if(reform == true)
         {
-            StartCoroutine(ReformAtPos(true, reformTime, false));
+            reformCoroutine = StartCoroutine(ReformAtPos(true, reformTime, false));
         }
         
     }
