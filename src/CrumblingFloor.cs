@@ -364,6 +364,10 @@ public class CrumblingFloor : MonoBehaviour
     /// </summary>
     public void Init()
     {
+        if (respawnCheckIEnum != null)
+            StopCoroutine(respawnCheckIEnum);
+        if (crumbleIEnum != null)
+            StopCoroutine(crumbleIEnum);
         respawnCheckIEnum = null;
         crumbleIEnum = null;
 
