@@ -45,7 +45,7 @@ public class CursorOverlapChecker : MonoBehaviour
         {
             // Clearing the current selection first makes the following select fire a fresh select
             // event on this object.
-            if (EventSystem.current.gameObject != gameObject)
+            if (EventSystem.current.currentSelectedGameObject != gameObject)
             {
                 EventSystem.current.SetSelectedGameObject(null);
             }
