@@ -1126,7 +1126,7 @@ public class DartBird : Stage5Enemy
         GustShot gustShot = gust.GetComponent<GustShot>();
         if (gustShot.projectileSprite == null)
         {
-            gustShot.projectileSprite = GetComponent<SpriteRenderer>();
+            gustShot.projectileSprite = gust.GetComponentInChildren<SpriteRenderer>();
         }
         gustShot.dartBird = this;
         gustShot.isGhost = isGhost;
@@ -1567,29 +1567,20 @@ public class DartBird : Stage5Enemy
                     // carry all things on bottom
                     if (EntitiesOnBot.Count > 0)
                     {
-                        foreach (var ent2 in EntitiesOnBot)
+                        if (EntitiesOnBot.Any(ent2 => ent != ent2))
                         {
-                            if (ent != ent2)
+                            if (ent.GetComponent<RhinoEnemy>() != null)
                             {
-                                if (ent.transform.root != transform)
-                                {
-                                    ent.MoveVExact(sign);
-                                }
-                                if (ent.GetComponent<RhinoEnemy>() != null)
-                                {
-                                    ent.GetComponent<RhinoEnemy>().MoveVExactPlatform(sign);
-                                }
-                                if (ent.GetComponent<Stage5Enemy>() != null)
-                                {
-                                    if (ent.GetComponent<Stage5Enemy>().isImmobile)
-                                    {
-                                        continue;
-                                    }
-                                    ent.GetComponent<Stage5Enemy>().MoveVExactPlatform(sign);
-                                }
-
+                                ent.GetComponent<RhinoEnemy>().MoveVExactPlatform(sign);
                             }
-
+                            else if (ent.GetComponent<Stage5Enemy>() != null && !ent.GetComponent<Stage5Enemy>().isImmobile)
+                            {
+                                ent.GetComponent<Stage5Enemy>().MoveVExactPlatform(sign);
+                            }
+                            else if (ent.transform.root != transform)
+                            {
+                                ent.MoveVExact(sign);
+                            }
                         }
                     }
                     else
