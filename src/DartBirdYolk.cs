@@ -526,6 +526,7 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
         yield return new WaitForSeconds(shieldbash_forgetAntibody_resetTimer);
         
         antibodyList.Clear();
+        shieldbash_ctr = 0;
     }
 
     public Vector2 GetPlatformSpeed()
