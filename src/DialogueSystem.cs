@@ -350,18 +350,16 @@ public class DialogueSystem : MonoBehaviour {
 		if (moveToPointStartTrigger && pointStart != Vector2.zero) {
 			// Moves the player toward the target x while keeping its y; the target is cleared once
 			// reached.
-			player.transform.position = Vector2.MoveTowards (transform.position, new Vector2 (pointStart.x, transform.position.y), moveToPointSpeedStart * Time.deltaTime);
-			if (transform.position.x == pointStart.x) {
+			player.transform.position = Vector2.MoveTowards (player.transform.position, new Vector2 (pointStart.x, player.transform.position.y), moveToPointSpeedStart * Time.deltaTime);
+			if (player.transform.position.x == pointStart.x) {
 				pointStart = Vector2.zero;
-				player = null;
 			}
 		}
 
 		if (moveToPointEndTrigger && pointEnd != Vector2.zero) {
-			player.transform.position = Vector2.MoveTowards (transform.position, new Vector2 (pointEnd.x, transform.position.y), moveToPointSpeedEnd * Time.deltaTime);
-			if (transform.position.x == pointEnd.x) {
+			player.transform.position = Vector2.MoveTowards (player.transform.position, new Vector2 (pointEnd.x, player.transform.position.y), moveToPointSpeedEnd * Time.deltaTime);
+			if (player.transform.position.x == pointEnd.x) {
 				pointEnd = Vector2.zero;
-				player = null;
 			}
 		}
 	}
@@ -516,11 +514,10 @@ public class DialogueSystem : MonoBehaviour {
 						print ("translated sentence: " + characterName);
 					}
 
-					// The length check uses the untranslated source line, while the split is
-					// applied to the translated string at an index found in the source.
-					if (sentenceAnalyzer[3].Length > sentenceMaxLength) {
+					// The length check and the split index both use the translated string.
+					if (characterName.Length > sentenceMaxLength) {
 						string tempSplitStringToBeAdded;
-						tempSplitStringToBeAdded = SentenceSplitter (ref characterName, FindIndexOfSentenceSplit (sentenceAnalyzer [3], sentenceMaxLength));
+						tempSplitStringToBeAdded = SentenceSplitter (ref characterName, FindIndexOfSentenceSplit (characterName, sentenceMaxLength));
 						if (debug) {
 							print ("splitString: " + tempSplitStringToBeAdded);
 						}
@@ -551,7 +548,7 @@ public class DialogueSystem : MonoBehaviour {
 					}
 
 					isUnskippable = true;
-					StartCoroutine (DialogueWait (float.Parse(sentenceAnalyzer [1])));
+					StartCoroutine (DialogueWait (float.Parse(sentenceAnalyzer [1], System.Globalization.CultureInfo.InvariantCulture)));
 					break;
 				}
 			case "go":
@@ -614,10 +611,12 @@ public class DialogueSystem : MonoBehaviour {
 		enableOnDialogueStart.Clear ();
 		enableOnDialogueEnd.Clear ();
 		enableScriptOnDialogueEnd.Clear ();
+		enableScriptOnDialogueStart.Clear ();
 
 		disableOnDialogueEnd.Clear ();
 		disableOnDialogueStart.Clear ();
 		disableScriptOnDialogueEnd.Clear ();
+		disableScriptOnDialogueStart.Clear ();
 
 		textSfxSound.stop (FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
 
@@ -782,8 +781,11 @@ public class DialogueSystem : MonoBehaviour {
 						isModifiedText = true;
 					}
 					else {
-						i = text.Count ();
-						break;
+						i = text.IndexOf(']', i) + 1;
+						if (text.IndexOf('[', i) == -1) {
+							i = text.Count ();
+							break;
+						}
 					}
 				}
 
@@ -1386,7 +1388,11 @@ public class DialogueSystem : MonoBehaviour {
 			temp = originalSentence;
 		}
 
+		if (temp.Length > sentenceMaxLength) {
+			SentenceSplitter (ref temp, FindIndexOfSentenceSplit (temp, sentenceMaxLength));
+		}
 		temp = InputTextParsingReplacement (temp);
+		CleanTextLength (ref temp);
 
 		if (debug) {
 			print ("translated sentence " + temp);

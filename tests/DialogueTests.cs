@@ -97,13 +97,22 @@ public class DialogueTests : EngineTest, IDisposable
         var voices = (DialogueVoices)dialogue.Get("dialogueVoices");
         dialogue.level = "Intro Pandora";
         dialogue.scene = dialogue.number = 1;
+        // Its start settings walk the player to a point.
+        dialogue.moveToPointStartTrigger = true;
+        dialogue.moveToPointSpeedStart = 60;
+        dialogue.pointStart = (Vector2)player.transform.position + new Vector2(16, 0);
+        float pointX = dialogue.pointStart.x;
         dialogue.StartDialogue();
         EngineHost.RunFrames(60);
 
         Assert.True(dialogue.dialogueBox.activeSelf);
         Assert.False(player.canMove);
+        Assert.Equal(pointX, player.transform.position.x);
         Assert.Equal("Hello, traveller.", Shown);
         Assert.True(Playing(voices, 0));
+        // A language change shows the line again without its effect tags.
+        gameManager.ChangeLanguageCode("en");
+        Assert.Equal("Hello, traveller.", Shown);
 
         // A stranger's voice falls back to NPC, and an emotion NPC lacks to Default.
         Press("Interact", 5);
