@@ -347,7 +347,7 @@ public class ElevatorPlatform : MonoBehaviour
                 {
                     // Flying actors are left in place when the platform goes down, and still
                     // pushed when it goes up.
-                    if (item.isFlying && moveV <= 0)
+                    if (item.isFlying && sign < 0)
                         continue;
 
                     // Riders move by the same one unit right after the platform, so they stay on

@@ -93,6 +93,7 @@ public class PlatformTests : LevelTest
         GameObject prompt = null;
         MovingPlantPlat plat = null;
         TwoStageAger ager = null;
+        Actor firefly = null;
         Player player = Level(() =>
         {
             elevator = Block("Elevator", new Vector2(36, -4), new Vector2(32, 8), "Ground").gameObject.AddComponent<ElevatorPlatform>();
@@ -102,6 +103,9 @@ public class PlatformTests : LevelTest
             elevator.bumper_layer = LayerMask.GetMask("Bumper");
             elevator.entities_layer = elevator.entitiesDetect_layer = LayerMask.GetMask("Player");
             Block("Elevator Stop", new Vector2(50, 44), new Vector2(4, 4), "Bumper");
+            // A firefly resting on it flies, and is pushed up all the same.
+            firefly = Block("Firefly", new Vector2(24, 2), new Vector2(4, 4), "Player").gameObject.AddComponent<Actor>();
+            firefly.isFlying = true;
 
             // An old plant holds its platform back against the left stop; young, it grows right.
             var plant = new GameObject("Plant");
@@ -130,6 +134,7 @@ public class PlatformTests : LevelTest
         RunUntil(() => player.canMove);
         Assert.Equal(new Vector2(36, 38), (Vector2)elevator.transform.position);   // stopped under its bumper
         Assert.Equal(50, player.transform.position.y);   // carried along, standing on top
+        Assert.Equal(44, firefly.transform.position.y);
         Assert.Equal(new Vector2(72, 38), (Vector2)plat.transform.position);
 
         Input.SetAxis("Horizontal", 1);
