@@ -209,9 +209,10 @@ public class EnemySpawner : MonoBehaviour
             }
         }
 
-        // The prefab's SpawnProperties, which clones created from it are expected to carry so
-        // recycling can reach this spawner.
-        spawnProperties.spawner = this;
+        // The spawned object's own SpawnProperties, so recycling can reach this spawner.
+        SpawnProperties spawnedProperties = spawnedObject.GetComponent<SpawnProperties>();
+        if (spawnedProperties != null)
+            spawnedProperties.spawner = this;
 
         spawnedObject.transform.position = transform.position;
         spawnedObject.transform.rotation = transform.rotation;

@@ -24,6 +24,11 @@ public class SpawnerTests : LevelTest
             root.AddComponent<PlantRoot>().Set("myCollider", Box(root, new Vector2(4, 8), true)).Set("direction", 3)
                 .Set("solid_layer", (LayerMask)LayerMask.GetMask("Solid"));
             go.SetActive(true);
+            // Another spawner of the same enemy, switched on after the first.
+            var other = Child("Other Spawner", null, new Vector2(300, 8), false);
+            other.AddComponent<Animator>();
+            other.AddComponent<EnemySpawner>().Set("spawnPrefab", prefab).Set("spawnTimer", 0.5f).Set("spawnLimit", 1);
+            other.SetActive(true);
             Box(Make<KillBox>("Spikes", new Vector2(-40, 4)).gameObject, new Vector2(8, 8), true);
         });
         var pool = (List<GameObject>)spawner.Get("spawnedList");
