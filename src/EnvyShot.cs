@@ -55,9 +55,10 @@ public class EnvyShot : ProjectileShot
                     if (ingoreCol == collision) return;
                 }
 
-                // A ghost shot only hits ghost actors; GetComponent assumes every collider it
-                // reaches has a GhostActor.
-                if (isGhost && !collision.GetComponent<GhostActor>().isGhost) return;
+                // A ghost shot only hits ghost actors; colliders without a GhostActor are not
+                // filtered here.
+                GhostActor ghostActor = collision.GetComponent<GhostActor>();
+                if (isGhost && ghostActor != null && !ghostActor.isGhost) return;
 
                 // Goes on only when the collider's layer bit is set in shotCollision.
                 if ((shotCollision & (1 << collision.gameObject.layer)) != (1 << collision.gameObject.layer)) return;
