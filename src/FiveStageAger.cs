@@ -424,8 +424,16 @@ public class FiveStageAger : MonoBehaviour
             }
             yield return null;
         }
-        // After the loop, t has stopped just short of 1, so the alpha is already within 0.1 of
-        // aValue and these waits pass at once. The exact value is then set.
+        if (go.GetComponent<SpriteRenderer>() != null)
+        {
+            go.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, aValue);
+        }
+        if (go.GetComponent<Image>() != null)
+        {
+            go.GetComponent<Image>().color = new Color(1, 1, 1, aValue);
+        }
+        // After the loop, the alpha has been set to aValue, so these waits pass at once. The exact
+        // value is then set.
         if (go.GetComponent<SpriteRenderer>() != null)
         {
             if (alpha > aValue)
@@ -651,10 +659,6 @@ public class FiveStageAger : MonoBehaviour
     /// <param name="isAgeShot"> true: deAgeMeterSlider --- false: ageMeterSlider </param>
     public void AddToSlider(float val, bool isAgeShot)
     {
-        if (ageStage != AgeStage.Death)
-        {
-            StopAllCoroutines();
-        }
         StartCoroutine(SliderAdd(val, isAgeShot));
     }
 
