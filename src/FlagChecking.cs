@@ -36,12 +36,17 @@ public class FlagChecking : MonoBehaviour
     }
 
     /// <summary>
-    /// isTriggered is set before the player check, so the first staying collider of any kind uses
-    /// up the single check.
+    /// isTriggered is set only for a staying player collider, so the first player uses up the
+    /// single check.
     /// </summary>
     private void OnTriggerStay2D(Collider2D collision)
     {
         if (!onTriggerStay)
+        {
+            return;
+        }
+
+        if (collision.GetComponent<Player>() == null)
         {
             return;
         }

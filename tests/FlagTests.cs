@@ -49,6 +49,26 @@ public class FlagTests : EngineTest
         Assert.False(wall.activeSelf);
         Assert.False(other.activeSelf);
         Assert.False(unmet.enabled);
+
+        // A check on stay is used up by the player, not by a crate that stood in it first.
+        var gate = new GameObject("Gate");
+        gate.SetActive(false);
+        var onStay = new GameObject("Check On Stay");
+        onStay.SetActive(false);
+        onStay.transform.position = new Vector2(60, 8);
+        Box(onStay, new Vector2(8, 8), true);
+        onStay.AddComponent<FlagChecking>().Set("flags", new List<Flag> { new Flag { name = "MetVi", value = true } })
+            .Set("onTriggerStay", true).Set("gameObjectsToEnable", new[] { gate }).Set("gameObjectsToDisable", new GameObject[0])
+            .Set("scriptsToEnable", new MonoBehaviour[0]).Set("scriptsToDisable", new MonoBehaviour[0]);
+        var crate = new GameObject("Crate");
+        crate.transform.position = onStay.transform.position;
+        Box(crate, new Vector2(4, 4), false);
+        onStay.SetActive(true);
+        EngineHost.RunFrames(2);
+        Assert.False(gate.activeSelf);
+        gameManager.player.transform.position = onStay.transform.position;
+        EngineHost.RunFrames(3);
+        Assert.True(gate.activeSelf);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
