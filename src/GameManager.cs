@@ -187,7 +187,7 @@ public class GameManager : MonoBehaviour {
         if (!string.IsNullOrEmpty(PlayerPrefs.GetString("Language")))
         {
             print("PlayerPrefs.GetString(Language): " + PlayerPrefs.GetString("Language"));
-            ChangeLanguage(PlayerPrefs.GetString("Language"));
+            ChangeLanguageCode(PlayerPrefs.GetString("Language"));
         }
         else
         {
@@ -437,7 +437,7 @@ public class GameManager : MonoBehaviour {
         }
 
         // The stored value is the language code that I2 resolves, not the name passed in, so Awake
-        // later passes a code to ChangeLanguage.
+        // later passes a code to ChangeLanguageCode.
         LocalizationManager.CurrentLanguage = language;
         PlayerPrefs.SetString("Language", LocalizationManager.CurrentLanguageCode);
         print("Changed Language to " + LocalizationManager.CurrentLanguage);
@@ -684,9 +684,13 @@ public class GameManager : MonoBehaviour {
         // we update the player.
         player = FindObjectOfType<Player>();
 
-        // This assumes the new main camera has a content fitter; unlike the lookup above, there is
-        // no null check.
-        contentFitterOriginalWidth = Camera.main.GetComponent<ProCamera2DContentFitter>().TargetWidth;
+        // The width is only read when the new main camera has a content fitter, as in the lookup
+        // above.
+        ProCamera2DContentFitter newContentFitter = Camera.main.GetComponent<ProCamera2DContentFitter>();
+        if (newContentFitter != null)
+        {
+            contentFitterOriginalWidth = newContentFitter.TargetWidth;
+        }
         areaRecordManager.overworldCheckpointVal = overworldCheckpointVal;
         // if we are not in checkpoint mode.
         if (!isRecordingMode)

@@ -24,7 +24,8 @@ public class SceneFlowTests : EngineTest
         GameManager gameManager = Boot.Start();
         gameManager.progressDataSystem.LoadDataSlot(0, new SaveData());
         // Levels whose player stands in a fade zone (0.5 s, then loads "Exit Room"), in the exit
-        // trigger to "Event Room", or beside a scene event that loads the level.
+        // trigger to "Event Room", or beside a scene event that loads the level (under a camera
+        // with no content fitter).
         EngineHost.RegisterScene("Fade Room", () =>
         {
             Player player = Boot.BuildLevel();
@@ -39,7 +40,12 @@ public class SceneFlowTests : EngineTest
             Player player = Boot.BuildLevel();
             Box(Make<LoadSceneTrigger>("Exit", player.transform.position).Set("sceneName", "Event Room").gameObject, new Vector2(10, 10), true);
         });
-        EngineHost.RegisterScene("Event Room", () => { Boot.BuildLevel(); Make<LoadSceneEvent>("Event").Set("sceneName", Boot.Level); });
+        EngineHost.RegisterScene("Event Room", () =>
+        {
+            Boot.BuildLevel();
+            Object.DestroyImmediate(Camera.main.GetComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DContentFitter>());
+            Make<LoadSceneEvent>("Event").Set("sceneName", Boot.Level);
+        });
         Make<TitleScreenController>("Title").Set("sceneName", "Fade Room");
         EngineHost.RunFrames(5);
 
@@ -51,6 +57,7 @@ public class SceneFlowTests : EngineTest
         Assert.Equal("Exit Room", Scene);
         Assert.InRange(FramesUntilSceneChanges(), 60, 66);
         Assert.Equal("Event Room", Scene);
+        Assert.Equal(new Vector2(0, 8), (Vector2)gameManager.player.transform.position);
         Object.FindObjectOfType<LoadSceneEvent>().LoadScene();
         Assert.Equal(Boot.Level, Scene);
         Assert.Empty(EngineHost.Exceptions);

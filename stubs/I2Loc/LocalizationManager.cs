@@ -19,7 +19,7 @@ namespace I2.Loc
         public static string CurrentLanguage
         {
             get => languages[current, 0];
-            set { int i = Find(value, 0); if (i >= 0) current = i; else if ((i = Find(value, 1)) >= 0) current = i; }
+            set { int i = Find(value, 0); if (i >= 0) current = i; }
         }
         public static string CurrentLanguageCode
         {
