@@ -26,8 +26,12 @@ public class GluttonySuckCollider : MonoBehaviour
 
     void OnDisable()
     {
-        // Glowbugs get no exit event when this collider is turned off, so each one still inside
-        // the radius is released by hand.
+        // Nothing gets an exit event when this collider is turned off, so each glowbug still inside
+        // the radius, and the player, is released by hand.
+        if (GameManager.instance != null && GameManager.instance.player != null)
+        {
+            GameManager.instance.player.isSucked = false;
+        }
         foreach (Collider2D col in Physics2D.OverlapCircleAll(transform.position, radius, (int)spectreBoss.glowbug_layer))
         {
             Glowbug glowing = col.GetComponent<Glowbug>();
@@ -60,7 +64,7 @@ public class GluttonySuckCollider : MonoBehaviour
                 // A sticking or dashing player is not pulled, and this also stops the pull on
                 // whatever actor set off the check.
                 if (player.isSticking || player.fsm.State == Player.States.Dash) return;
-                player.isSucked = true;
+                if (actor.gameObject == player.gameObject) player.isSucked = true;
             }
 
             float _dirX = 1;
@@ -83,7 +87,7 @@ public class GluttonySuckCollider : MonoBehaviour
             if (dirX != 0)
             {
                 dirX = Mathf.Sign(dirX);
-                if (player != null)
+                if (player != null && actor.gameObject == player.gameObject)
                 {
                     // Pushing away from the boss cuts the pull to reduceMultiplier; e.g. a
                     // suckSpeed.x of 10 and 0.25 gives a speed of 2.5.
@@ -106,7 +110,7 @@ public class GluttonySuckCollider : MonoBehaviour
             if (dirY != 0)
             {
                 dirY = Mathf.Sign(dirY);
-                if (player != null)
+                if (player != null && actor.gameObject == player.gameObject)
                 {
                     // Jump counts as holding up, so jumping also weakens the upward pull.
                     if (GameManager.RwGetAxisRaw("Vertical") > 0f || GameManager.RwGetButton("Jump"))

@@ -359,6 +359,11 @@ public class BossTests : LevelTest
         Input.SetAxis("Horizontal", 0);
         Run(2);
         Assert.True(player.Speed.x > 0 && player.Speed.y > 0);
+        // Turned off with the player inside, the suck lets go of him.
+        GameObject suck = boss.transform.Find("Suck").gameObject;
+        suck.SetActive(false);
+        Assert.False(player.isSucked);
+        suck.SetActive(true);
         Run(120, () => player.isDead);
         Assert.InRange(player.transform.position.x, 180, 220);
         Run(60, () => !player.isDead);
