@@ -146,7 +146,8 @@ public class GraphicsMenuHandler : MonoBehaviour
       // selectedResolution keep their previous values.
       for (int i = 0; i < resolutions_length; i++) {
           if (resolutions[i].width == currentResolution.x && resolutions[i].height == currentResolution.y) {
-              resolutionDropdown.value = selectedResolution = i;
+              resolutionDropdown.value = resolutionDropdown.options.FindIndex(o => o.text == resolutions[i].ToString());
+              selectedResolution = i;
               break;
           }
       }
@@ -276,6 +277,17 @@ public class GraphicsMenuHandler : MonoBehaviour
 
     public void SetResolution(int val)
     {
+        // Dropdown entries may skip resolutions, so the picked entry is matched back to its index
+        // in resolutions by its label.
+        string label = resolutionDropdown.options[val].text;
+        for (int i = 0; i < resolutions_length; i++)
+        {
+            if (resolutions[i].ToString() == label)
+            {
+                selectedResolution = i;
+                return;
+            }
+        }
         selectedResolution = val;
     }
 
