@@ -153,6 +153,7 @@ public class Laser : MonoBehaviour
 
   private void OnDestroy()
   {
+    laserIdleSound.stop(STOP_MODE.IMMEDIATE);
     laserIdleSound.release();
   }
 
