@@ -65,7 +65,7 @@ public class MeteorManager : MonoBehaviour, ISpawner
 
         else
         {
-            spawnOffsetX = go.GetComponent<MoveFromToScript>().startPos.x;
+            spawnOffsetX = go.GetComponent<MoveFromToScript>().startPos.x - transform.localPosition.x;
         }
 
         if(endRandomY)

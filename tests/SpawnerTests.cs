@@ -70,7 +70,7 @@ public class SpawnerTests : LevelTest
         MoveFromToScript bullet = null;
         Player player = Level(() =>
         {
-            var go = Child("Meteor Spawner", Child("Meteor Shower", null, new Vector2(60, 150)).transform, Vector2.zero, false);
+            var go = Child("Meteor Spawner", Child("Meteor Shower", null, new Vector2(50, 150)).transform, new Vector2(10, 0), false);
             go.AddComponent<Animator>();
             var meteor = Child("Meteor", null, Vector2.zero, false);
             meteor.AddComponent<MoveFromToScript>().Set("isDisabledOnEndPos", true);
