@@ -64,6 +64,7 @@ public class MovingPlantPlat : MonoBehaviour, IPlatform {
         ageStage = plantScript.GetComponent<TwoStageAger>().ageStage;
         originalAgeStage = ageStage;
         originalSpeed = Speed;
+        previousSpeed = Speed;
 
         if (animator == null)
         {
@@ -386,9 +387,9 @@ public class MovingPlantPlat : MonoBehaviour, IPlatform {
             {
                 foreach (var entity in EntitiesOnTop)
                 {
-                    // moveV has already been decremented. Flying riders are therefore left behind
-                    // on every downward step and on the last step of an upward move.
-                    if(entity.isFlying && moveV <= 0)
+                    // Flying riders are left behind on every downward step and carried on every
+                    // upward step.
+                    if(entity.isFlying && sign < 0)
                     {
                         continue;
                     }

@@ -114,7 +114,6 @@ public class PlatformTests : LevelTest
             plat = Block("Plant Platform", new Vector2(72, 38), new Vector2(32, 8), "Ground").gameObject.AddComponent<MovingPlantPlat>();
             plat.plantScript = ager.gameObject;
             plat.Speed = new Vector2(30, 0);
-            plat.move = true;
             plat.bumper_layer = LayerMask.GetMask("Bumper");
             plat.entities_layer = LayerMask.GetMask("Player");
             Block("Plant Stop Left", new Vector2(54.5f, 36), new Vector2(3, 4), "Bumper");
@@ -142,6 +141,7 @@ public class PlatformTests : LevelTest
         Input.SetAxis("Horizontal", 0);
         EngineHost.RunFrames(20);
         float x = player.transform.position.x;
+        plat.move = true;   // switched on only now, as a scene event would
         ager.AddToSlider(1, false);   // a de-age shot makes the plant young
         RunUntil(() => plat.transform.position.x == 104, 120);
         Assert.Equal(TwoStageAger.AgeStage.Youngest, ager.ageStage);
