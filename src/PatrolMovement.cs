@@ -102,7 +102,7 @@ public class PatrolMovement : MonoBehaviour
 
         while (moveV != 0)
         {
-            if(transform.localPosition.x <= Mathf.Min(posA.x, posB.x) || transform.localPosition.x >= Mathf.Max(posA.x, posB.x))
+            if(transform.localPosition.y <= Mathf.Min(posA.y, posB.y) || transform.localPosition.y >= Mathf.Max(posA.y, posB.y))
             {
                 movementCounter.y = 0;
                 return true;
