@@ -363,6 +363,10 @@ public class PlayerAgeShooter : MonoBehaviour {
 			if (GameManager.RwGetButton("Age") || Mathf.Round(GameManager.RwGetAxis("Age")) == 1f || GameManager.RwGetButton("DeAge") || GameManager.RwGetAxis("DeAge") == 1f) {
 				isShooting = false;
 			}
+			isAgeTriggerHeld = false;
+			isDeAgeTriggerHeld = false;
+			age_held_dur = deAge_held_dur = 0f;
+			projectilePower = 0f;
 			return;
 		}
 

@@ -46,7 +46,19 @@ public class AgingTests : AgingLevelTest
             creature = Creature(new Vector2(-60, 8), FiveStageAger.AgeStage.Prime);
         });
 
+        // A draw let go while webbed fires nothing once the web is gone.
         AimAt(player, plant.transform.position);
+        Input.Press("Age");
+        EngineHost.RunFrames(5);
+        player.Webbed();
+        player.ResetWebbedHangTime();
+        EngineHost.RunFrames(1);
+        Input.Release("Age");
+        EngineHost.RunFrames(70);
+        Assert.False(player.isWebbed);
+        Assert.Null(Object.FindObjectOfType<AgeShot>());
+        Assert.Equal(TwoStageAger.AgeStage.Youngest, plant.ageStage);
+
         Shoot("Age");
         RunUntil(() => plant.ageStage == TwoStageAger.AgeStage.Oldest, 60);
         Assert.Equal(TwoStageAger.AgeStage.Oldest, plant.ageStage);
