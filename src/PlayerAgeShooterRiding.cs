@@ -281,6 +281,10 @@ public class PlayerAgeShooterRiding : MonoBehaviour
             {
                 isShooting = false;
             }
+            isAgeTriggerHeld = false;
+            isDeAgeTriggerHeld = false;
+            age_held_dur = deAge_held_dur = 0f;
+            projectilePower = 0f;
             return;
         }
 
@@ -747,7 +751,7 @@ public class PlayerAgeShooterRiding : MonoBehaviour
             {
                 isAgeTriggerHeld = false;
             }
-            if (GameManager.RwGetAxis("DeAge") == 0 && isDeAgeTriggerHeld)
+            if (Mathf.Round(GameManager.RwGetAxis("DeAge")) == 0 && isDeAgeTriggerHeld)
             {
                 isDeAgeTriggerHeld = false;
             }
