@@ -182,6 +182,14 @@ public class PlayerDisabler : MonoBehaviour
 	{
 		if(collision.tag == "Player")
 		{
+			if(cutscene != null)
+			{
+				if(DialogueSystem.instance.number < cutscene.number && DialogueSystem.instance.scene < cutscene.scene)
+				{
+					return;
+				}
+			}
+
 			if(alterDialogueSystemStart == false)
 			{
 				SetPlayerProperties(collision);
