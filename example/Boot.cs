@@ -154,6 +154,7 @@ public static class Boot
         player.oneway_layer = LayerMask.GetMask("OneWay");
         player.water_layer = LayerMask.GetMask("Water");
         player.ionKeyPosition = Child("Ion Key Position", go.transform).transform;
+        player.DashDustParticle = new GameObject("Dash Dust");
 
         var shift = go.AddComponent<PlayerShift>();
         shift.shiftCursor = Child("Shift Cursor", go.transform, false).transform;

@@ -139,9 +139,24 @@ public class RemnantBossShift : MonoBehaviour
             player.playerShift.allowedDirection[i] = prev_shiftDirection[i];
         }
 
+        isAllowedDirectionSet = false;
+
         // Dropping the reference makes Update skip everything until the player enters the trigger
         // again.
+        Player launchedPlayer = player;
         player = null;
+
+        while (launchedPlayer != null && launchedPlayer.Speed.y > 0)
+        {
+            if (Random.value < 0.85f && GameManager.instance != null)
+            {
+                GameManager.instance.Emit(launchedPlayer.DashDustParticle, Random.Range(1, 3), new Vector2(launchedPlayer.transform.position.x, launchedPlayer.transform.position.y) + new Vector2(0f, -5f), Vector2.one * 3);
+            }
+
+            yield return null;
+        }
+
+        isPlayerLaunched = false;
     }
 
 
