@@ -823,7 +823,7 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
         }
         else
         {
-            currCenterPoint = centerPoints[(int)ageStage];
+            currCenterPoint = centerPoints[(int)fiveStageAger.ageStage];
         }
 
         switch ((int)fiveStageAger.ageStage)
@@ -1908,6 +1908,7 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
                                         entity.MoveHExact(signH);
                                     }
                                 }
+                                break;
                             }
                         }
                     }
@@ -2094,6 +2095,7 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
                             if (entity != entity2)
                             {
                                 entity.MoveVExact(signV);
+                                break;
                             }
                         }
                     }
