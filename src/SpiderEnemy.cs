@@ -227,6 +227,7 @@ public class SpiderEnemy : Stage5Enemy {
         // this gets all entities that is on top, right and left of this actor
         if (!GameManager.instance.isTimeFrozen) {
             EntitiesOnTop = GetEntitiesOnDir(Vector2.up, entities_layer);
+            EntitiesOnBot = GetEntitiesOnDir(Vector2.down, entities_layer);
             EntitiesOnLeft = GetEntitiesOnDir(Vector2.left, entities_layer);
             EntitiesOnRight = GetEntitiesOnDir(Vector2.right, entities_layer);
             EntitiesInside = GetEntitiesOnDir(Vector2.zero, entities_layer);
