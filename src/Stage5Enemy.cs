@@ -938,10 +938,12 @@ public class Stage5Enemy : Actor, ILaunchable, ITeleportable, IPlatform, ICenter
 	}
 
 	/// <summary>
-	/// Indexes by ageStage with no bounds check, so centerPoints needs an entry for every stage.
+	/// Indexes by ageStage; stages without an entry in centerPoints use the current center point.
 	/// </summary>
 	public Transform GetCenterPoint() {
-		return centerPoints[(int)ageStage];
+		if ((int)ageStage < centerPoints.Length)
+			return centerPoints[(int)ageStage];
+		return currCenterPoint;
 	}
 	#endregion
 }
