@@ -54,12 +54,13 @@ public class TimeBattleRecordController : MonoBehaviour
             timeBattleViData.playerMove.Clear();
 
             recordedPlayer.isVi = false;
-            if (!isUsingInvoke)
+            if (!isUsingInvoke || dataPerSecond <= 0)
             {
                 isStartRecording = true;
             }
             else
             {
+                CancelInvoke("SavePosition");
                 InvokeRepeating("SavePosition", 0, dataPerSecond);
             }
             print("Record Start");
@@ -67,7 +68,7 @@ public class TimeBattleRecordController : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.F2))
         {
-            if (!isUsingInvoke)
+            if (!isUsingInvoke || dataPerSecond <= 0)
             {
                 isStartRecording = false;
             }
@@ -95,8 +96,9 @@ public class TimeBattleRecordController : MonoBehaviour
             // be at least as long.
             replay_length = timeBattleViData.vec2List.Count;
 
-            if (isUsingInvoke)
+            if (isUsingInvoke && dataPerSecond > 0)
             {
+                CancelInvoke("UpdateVec2");
                 InvokeRepeating("UpdateVec2", 0, dataPerSecond);
             }
             print("Replay Start");
@@ -114,9 +116,9 @@ public class TimeBattleRecordController : MonoBehaviour
             print("Record Start");
         }
 
-        // In invoke mode the sampling is done by InvokeRepeating, but Replay still runs every
-        // frame. That means frame-driven playback also runs alongside the invoked one.
-        if (!isUsingInvoke)
+        // In invoke mode with a positive interval, sampling and playback are done by
+        // InvokeRepeating. Replay still runs every frame to manage control and gravity.
+        if (!isUsingInvoke || dataPerSecond <= 0)
         {
             Record();
         }
@@ -189,6 +191,11 @@ public class TimeBattleRecordController : MonoBehaviour
         // Gravity is switched off so that physics does not pull the body away from the recorded
         // positions between samples.
         recordedPlayer.Gravity = 0;
+
+        if (isUsingInvoke && dataPerSecond > 0)
+        {
+            return;
+        }
 
         if (dataPerSecond > 0)
         {
