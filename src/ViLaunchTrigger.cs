@@ -99,7 +99,7 @@ public class ViLaunchTrigger : MonoBehaviour
         {
             // These conditions match the prompt conditions in OnTriggerStay2D. Changing one
             // without the other shows a prompt that cannot be used, or the reverse.
-            if (playerIsInRange && vi.fsm.State != Player.States.Dash && GameManager.instance.player.fsm.State != Player.States.Riding && GameManager.instance.player.fsm.State != Player.States.WallRun && vi.fsm.State != Player.States.WallRun && vi.onGround)
+            if (playerIsInRange && !GameManager.instance.player.isDead && (GameManager.instance.player.fsm.State == Player.States.Normal || GameManager.instance.player.fsm.State == Player.States.Ducking) && vi.fsm.State != Player.States.Dash && GameManager.instance.player.fsm.State != Player.States.Riding && GameManager.instance.player.fsm.State != Player.States.WallRun && vi.fsm.State != Player.States.WallRun && vi.onGround)
             {
                 if (GameManager.RwGetButtonDown("Interact"))
                 {
