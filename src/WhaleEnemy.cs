@@ -1013,7 +1013,7 @@ public class WhaleEnemy : Stage5Enemy, IRideable
                 if (!animator.GetCurrentAnimatorStateInfo(0).IsName("YoungBubbleRefill"))
                     if (!animator.GetCurrentAnimatorStateInfo(0).IsName("YoungBubbleSwim"))
                         animator.Play("YoungBubbleRefill");
-            EnableAirBubble();
+            if (!pufferCollider.activeSelf) EnableAirBubble();
         }
         #endregion Bubble
         if (Speed == Vector2.zero && animator.gameObject.activeSelf)
@@ -1369,9 +1369,9 @@ public class WhaleEnemy : Stage5Enemy, IRideable
         {
             tempPlayer.fsm.ChangeState(Player.States.Normal);
             tempPlayer.Speed.y = tailWhipSetupForce;
+            tempPlayer.isTailWhipPreSetup = true;
         }
         isTailWhipping = isTailWhipSetup = true;
-        tempPlayer.isTailWhipPreSetup = true;
         // player is cleared before the waits. This stops Update from running ride controls or
         // reading dismount input during the whip.
         player = null;
