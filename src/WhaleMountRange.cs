@@ -34,11 +34,11 @@ public class WhaleMountRange : MonoBehaviour
             {
                 if (GameManager.instance.player.targetMount != null && GameManager.instance.player.targetMount == whaleEnemy)
                 {
-                    // Cleared first so the following Mount call starts from an empty state.
+                    // Cleared first so the whale no longer offers riding to this player.
                     whaleEnemy.Mount(null);
 
                     if (!GameManager.instance.player.isSpinningPrompt)
-                        whaleEnemy.Mount(GameManager.instance.player);
+                        whaleEnemy.ridePrompt.SetActive(false);
                     else
                     {
                         whaleEnemy.ridePrompt.SetActive(false);
