@@ -2040,7 +2040,7 @@ public class Antibody : Stage5Enemy
 
             // Riders on top are carried sideways unless they are flying, dashing, in water or
             // parented under this body. When something is also below, a rider is skipped only when
-            // it is the same actor as that one, and it is moved once per entry in EntitiesOnBot.
+            // it is the same actor as that one, and it is moved once.
             if (EntitiesOnTop.Count > 0)
             {
                 foreach (var actor in EntitiesOnTop)
@@ -2070,6 +2070,7 @@ public class Antibody : Stage5Enemy
                                         actor.MoveHExact(dir);
                                     }
                                 }
+                                break;
                             }
                         }
                     }
@@ -2228,7 +2229,7 @@ public class Antibody : Stage5Enemy
                 {
                     // Flying riders are not pulled down with a descending body, but they are still
                     // lifted when it rises.
-                    if (actor.isFlying && moveV <= 0)
+                    if (actor.isFlying && dir < 0)
                     {
                         continue;
                     }
@@ -2240,33 +2241,28 @@ public class Antibody : Stage5Enemy
                         }
                     }
 
-                    // Rhino and Stage5 riders also get their own platform step so that anything
-                    // standing on them is carried too; immobile Stage5 riders are skipped.
+                    // Rhino and Stage5 riders take their own platform step instead, so that
+                    // anything standing on them is carried too; immobile Stage5 riders take a plain
+                    // step.
                     if (EntitiesOnBot.Count > 0)
                     {
                         foreach (var actor2 in EntitiesOnBot)
                         {
                             if (actor != actor2)
                             {
-                                if (actor.transform.root != transform)
-                                {
-                                    actor.MoveVExact(dir);
-                                }
-
                                 if (actor.GetComponent<RhinoEnemy>() != null)
                                 {
                                     actor.GetComponent<RhinoEnemy>().MoveVExactPlatform(dir);
                                 }
-
-                                if (actor.GetComponent<Stage5Enemy>() != null)
+                                else if (actor.GetComponent<Stage5Enemy>() != null && !actor.GetComponent<Stage5Enemy>().isImmobile)
                                 {
-                                    if (actor.GetComponent<Stage5Enemy>().isImmobile)
-                                    {
-                                        continue;
-                                    }
-
                                     actor.GetComponent<Stage5Enemy>().MoveVExactPlatform(dir);
                                 }
+                                else if (actor.transform.root != transform)
+                                {
+                                    actor.MoveVExact(dir);
+                                }
+                                break;
                             }
                         }
                     }

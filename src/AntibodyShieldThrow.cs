@@ -300,8 +300,7 @@ using FMODUnity;
                      foreach (var entity in EntitiesOnTop)
                      {
                          // Riders also listed in EntitiesOnBot are excluded, and a rider is moved
-                         // once for each differing bottom entry, so several entries mean several
-                         // moves per step.
+                         // once per step.
                          if (EntitiesOnBot.Count > 0)
                          {
                              foreach (var entyBOT in EntitiesOnBot)
@@ -313,6 +312,7 @@ using FMODUnity;
                                      {
                                          entity.MoveHExact(sign);
                                      }
+                                     break;
                                  }
                              }
                          }else if (!entity.inWater)

@@ -1325,8 +1325,8 @@ public class DartBird : Stage5Enemy
             {
                 foreach (var ent in EntitiesOnTop)
                 {
-                    // With entities below, a rider is carried once for each entity below that
-                    // differs from it, so two such entities shift it two units in this step.
+                    // With entities below, a rider is carried once if an entity below differs
+                    // from it.
                     if (EntitiesOnBot.Count > 0)
                     {
                         foreach (var ent2 in EntitiesOnBot)
@@ -1350,7 +1350,7 @@ public class DartBird : Stage5Enemy
                                         ent.MoveHExact(sign);
                                     }
                                 }
-
+                                break;
                             }
                         }
                     }
@@ -1554,7 +1554,7 @@ public class DartBird : Stage5Enemy
                 {
                     // Flying riders are left behind when the bird drops, but are still lifted when
                     // it rises.
-                    if (ent.isFlying && moveV <= 0)
+                    if (ent.isFlying && sign < 0)
                     {
                         continue;
                     }

@@ -589,7 +589,7 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
                     {
                         foreach(Actor BOT in EntitiesOnBot)
                         {
-                            if(actor != BOT && !actor.inWater) actor.MoveHExact(dir);
+                            if(actor != BOT && !actor.inWater) { actor.MoveHExact(dir); break; }
                         }
                     }
                     else if(!actor.inWater) actor.MoveHExact(dir);
@@ -636,14 +636,14 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
                 foreach(Actor _actor in EntitiesOnTop)
                 {
                     // Flying riders are carried up but not down.
-                    if(_actor.isFlying && moveV <= 0) continue; // ignore flying objects, like birds
+                    if(_actor.isFlying && dir < 0) continue; // ignore flying objects, like birds
                     if( (_actor.GetComponent<Player>() != null) && (_actor.GetComponent<Player>().fsm.State == Player.States.Dash)) continue; // DASH FIX
 
                     if(EntitiesOnBot.Count > 0)
                     {
                         foreach(Actor actor in EntitiesOnBot)
                         {
-                            if(_actor != actor && !_actor.inWater) _actor.MoveVExact(dir);
+                            if(_actor != actor && !_actor.inWater) { _actor.MoveVExact(dir); break; }
                         }
                     }
                     else if(!_actor.inWater) _actor.MoveVExact(dir);

@@ -3415,6 +3415,7 @@ public class Glowbug : Stage5Enemy
 									{
 										entity.MoveHExact(sign);
 									}
+									break;
 								}
 							}
 						}
@@ -3601,7 +3602,7 @@ public class Glowbug : Stage5Enemy
 							continue;
 
 						//Skip in case youngnest is needed for Murgox
-						if (entity.isFlying && moveV <= 0)
+						if (entity.isFlying && sign < 0)
 							continue;
 
 						if (entity.transform.root != transform)
@@ -3623,7 +3624,7 @@ public class Glowbug : Stage5Enemy
 							continue;
 
 						//Skip in case youngnest is needed for Murgox
-						if (entity.isFlying && moveV <= 0)
+						if (entity.isFlying && sign < 0)
 							continue;
 
 						if (entity.GetComponent<Player>() != null)
@@ -3640,28 +3641,22 @@ public class Glowbug : Stage5Enemy
 							{
 								if (entity != entity_Bot)
 								{
-									//If not self
-									if (entity.transform.root != transform)
-									{
-										entity.MoveVExact(sign);
-									}
-
-									// RhinoEnemy and Stage5Enemy riders get their own platform
-									// move as well, so anything standing on them is carried too.
+									// RhinoEnemy and Stage5Enemy riders take their own platform
+									// move instead, so anything standing on them is carried too.
 									if (entity.GetComponent<RhinoEnemy>() != null)
 									{
 										entity.GetComponent<RhinoEnemy>().MoveVExactPlatform(sign);
 									}
-
-									if (entity.GetComponent<Stage5Enemy>() != null)
+									else if (entity.GetComponent<Stage5Enemy>() != null && !entity.GetComponent<Stage5Enemy>().isImmobile)
 									{
-										if (entity.GetComponent<Stage5Enemy>().isImmobile)
-										{
-											continue;
-										}
-
 										entity.GetComponent<Stage5Enemy>().MoveVExactPlatform(sign);
 									}
+									//If not self
+									else if (entity.transform.root != transform)
+									{
+										entity.MoveVExact(sign);
+									}
+									break;
 								}
 							}
 						}

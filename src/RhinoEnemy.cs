@@ -2073,10 +2073,10 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
             {
                 foreach (Actor entity in EntitiesOnTop)
                 {
-                    // Flying riders are left behind once the remaining move is zero or downward.
+                    // Flying riders are left behind when the rhino moves down.
                     if (entity.isFlying == true)
                     {
-                        if (moveV <= 0)
+                        if (signV < 0)
                         {
                             continue;
                         }

@@ -1142,7 +1142,7 @@ public class SpiderEnemy : Stage5Enemy {
                 foreach (Actor a in EntitiesOnTop) {
                     // Flying riders are only carried while the spider moves up; on the way down
                     // they are left to their own movement.
-                    if (a.isFlying && moveV <= 0) {
+                    if (a.isFlying && sign < 0) {
                         continue;
                     }
 
@@ -1152,30 +1152,23 @@ public class SpiderEnemy : Stage5Enemy {
                         }
                     }
 
-                    // When something is also below, every top rider is moved once for each bottom
-                    // entity that differs from it. With two entities below, a top rider gets two
-                    // unit moves per step.
+                    // When something is also below, every top rider that differs from it is moved
+                    // once per step; rhinos and mobile Stage5 riders by their own platform move.
                     if (EntitiesOnBot.Count > 0) {
                         foreach (Actor b in EntitiesOnBot) {
                             if (a != b) {
+                                if (a.GetComponent<RhinoEnemy>() != null) {
+                                    a.GetComponent<RhinoEnemy>().MoveVExactPlatform(sign);
+                                } else if (a.GetComponent<Stage5Enemy>() != null && !a.GetComponent<Stage5Enemy>().isImmobile) {
+                                    a.GetComponent<Stage5Enemy>().MoveVExactPlatform(sign);
+                                }
                                 // Anything whose root is this spider is skipped, since it already
                                 // moves with the transform and would otherwise move twice.
-                                if (a.transform.root != transform) {
+                                else if (a.transform.root != transform) {
                                     //making it so that if the object on the top and bottom are the same, then it means its being carried.
                                     a.MoveVExact(sign);
                                 }
-
-                                if (a.GetComponent<RhinoEnemy>() != null) {
-                                    a.GetComponent<RhinoEnemy>().MoveVExactPlatform(sign);
-                                }
-
-                                if (a.GetComponent<Stage5Enemy>() != null) {
-                                    if (a.GetComponent<Stage5Enemy>().isImmobile) {
-                                        continue;
-                                    }
-
-                                    a.GetComponent<Stage5Enemy>().MoveVExactPlatform(sign);
-                                }
+                                break;
                             }
                         }
                     }

@@ -1257,9 +1257,8 @@ public class TreeEnemy : Stage5Enemy
                 {
                     foreach (Actor a in EntitiesOnTop)
                     {
-                        // With anything below the tree, each top rider moves once for every bottom
-                        // entity that is not itself. Two bottom entities can shift the same rider
-                        // two pixels in one step.
+                        // With anything below the tree, each top rider moves once if a bottom
+                        // entity is not itself.
                         if (EntitiesOnBot.Count > 0)
                         {
                             foreach (Actor b in EntitiesOnBot)
@@ -1275,6 +1274,7 @@ public class TreeEnemy : Stage5Enemy
                                         }
                                         a.MoveHExact(sign);
                                     }
+                                    break;
                                 }
                             }
                         }
@@ -1365,7 +1365,7 @@ public class TreeEnemy : Stage5Enemy
                     {
                         // Flying riders are only carried upward. When the tree sinks they keep
                         // their height instead of being pulled down.
-                        if (a.isFlying && moveV <= 0)
+                        if (a.isFlying && sign < 0)
                             continue;
 
                         if (a.GetComponent<Player>() != null)
@@ -1374,9 +1374,8 @@ public class TreeEnemy : Stage5Enemy
                                 continue;
                         }
 
-                        // As in the horizontal move, a rider moves once per other bottom entity.
-                        // With several entities below, it can be moved more than one pixel per
-                        // step.
+                        // As in the horizontal move, a rider moves once if another entity is
+                        // below.
                         if (EntitiesOnBot.Count > 0)
                         {
                             foreach (Actor a1 in EntitiesOnBot)
@@ -1384,6 +1383,7 @@ public class TreeEnemy : Stage5Enemy
                                 if (a != a1)
                                 {
                                     a.MoveVExact(sign);
+                                    break;
                                 }
                             }
                         }

@@ -663,8 +663,8 @@ public class TreeEnemyUproot : GhostActor, IPlatform
             {
                 foreach (Actor e in EntitiesOnTop)
                 {
-                    // Flying actors are carried on every step except the last one.
-                    if (e.isFlying && moveV <= 0)
+                    // Flying actors are carried on every upward step.
+                    if (e.isFlying && sign < 0)
                     {
                         continue;
                     }

@@ -1689,7 +1689,7 @@ public class WhaleEnemy : Stage5Enemy, IRideable
             moveH -= num;
             transform.position = new Vector2(transform.position.x + (float)num, transform.position.y);
             // Entities on top are carried horizontally. When something is also below, a rider is
-            // carried only if it is not that same entity. Flying and in-water entities are left
+            // carried once if it is not that same entity. Flying and in-water entities are left
             // alone, because water already drives them.
             if (EntitiesOnTop.Count > 0)
             {
@@ -1707,6 +1707,7 @@ public class WhaleEnemy : Stage5Enemy, IRideable
                                 {
                                     t.MoveHExact(num);
                                 }
+                                break;
                             }
                         }
                     }
@@ -1842,7 +1843,7 @@ public class WhaleEnemy : Stage5Enemy, IRideable
                 {
                     // Flyers are carried only upward. When the whale moves down they stay put
                     // rather than being dragged.
-                    if (t.isFlying && moveV <= 0) continue;
+                    if (t.isFlying && num < 0) continue;
                     // In water, when sinking, swimmers on top are not pulled down, so they keep
                     // their own buoyancy.
                     if (isInWater && t.inWater && Speed.y < 0) continue;
@@ -1853,22 +1854,22 @@ public class WhaleEnemy : Stage5Enemy, IRideable
                         {
                             if (t != t2)
                             {
-                                if (t.transform.root != transform)
-                                {
-                                    t.MoveVExact(num);
-                                }
-                                // Rhinos and Stage5 enemies also run their own platform move, so
+                                // Rhinos and Stage5 enemies run their own platform move instead, so
                                 // that anything stacked on them moves too. Immobile Stage5 enemies
-                                // skip that chained move.
+                                // take a plain move.
                                 if (t.GetComponent<RhinoEnemy>() != null)
                                 {
                                     t.GetComponent<RhinoEnemy>().MoveVExactPlatform(num);
                                 }
-                                if (t.GetComponent<Stage5Enemy>() != null)
+                                else if (t.GetComponent<Stage5Enemy>() != null && !t.GetComponent<Stage5Enemy>().isImmobile)
                                 {
-                                    if (t.GetComponent<Stage5Enemy>().isImmobile) continue;
                                     t.GetComponent<Stage5Enemy>().MoveVExactPlatform(num);
                                 }
+                                else if (t.transform.root != transform)
+                                {
+                                    t.MoveVExact(num);
+                                }
+                                break;
                             }
                         }
                     }
