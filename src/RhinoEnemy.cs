@@ -2236,11 +2236,13 @@ public class RhinoEnemy : Actor, ITeleportable, IPlatform, ICenterPoint, IKillab
     #endregion
     #region Interface ICenterPoint
     /// <summary>
-    /// Indexed by stage, so this needs one centre point per stage.
+    /// Indexed by stage; stages without an entry in centerPoints use the current centre point.
     /// </summary>
     public Transform GetCenterPoint()
     {
-        return centerPoints[(int)ageStage];
+        if ((int)ageStage < centerPoints.Length)
+            return centerPoints[(int)ageStage];
+        return currCenterPoint;
     }
     #endregion
 
