@@ -471,7 +471,7 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
     /// </summary>
     public void SetWallRun(bool val, bool _isVerticalRun, Antibody _antibody)
     {
-        bool isNewAntibody = false;
+        bool hasAntibody = false;
 
         if(val == false)
         {
@@ -482,19 +482,18 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
             return;
         }
         
-        // Despite its name, isNewAntibody is true when the antibody is already in the list.
         for(int i = 0; i < antibodyList.Count; i++)
         {
             if(antibodyList[i] == _antibody)
             {
-                isNewAntibody = true;
+                hasAntibody = true;
                 break;
             }
         }
 
         // Restarts the timer that forgets bashing antibodies after
         // shieldbash_forgetAntibody_resetTimer seconds.
-        if(!isNewAntibody)
+        if(!hasAntibody)
         {
             if(shieldBashResetIenum != null)
             {
@@ -517,7 +516,7 @@ public class DartBirdYolk : Actor, ITeleportable, IPlatform
 
         if(isWallRunning) isVerticalRun = _isVerticalRun;
 
-        if(!isNewAntibody)
+        if(!hasAntibody)
             antibodyList.Add(_antibody);
     }
 
