@@ -50,9 +50,9 @@ public class EnvyShot : ProjectileShot
                 // Boss can't collide his own shot
                 if (collision.gameObject == spectreBoss.gameObject) return;
 
-                foreach (Collider2D ingoreCol in ignoredColliders)
+                foreach (Collider2D ignoredCol in ignoredColliders)
                 {
-                    if (ingoreCol == collision) return;
+                    if (ignoredCol == collision) return;
                 }
 
                 // A ghost shot only hits ghost actors; colliders without a GhostActor are not
