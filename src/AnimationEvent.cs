@@ -21,7 +21,7 @@ public class AnimationEvent : MonoBehaviour
     [SerializeField]
     private bool isOnPlayerTriggered;
 
-    void Start()
+    void Awake()
     {
         if(animator == null)
         {
@@ -56,12 +56,10 @@ public class AnimationEvent : MonoBehaviour
             return;
         }
 
-        // The flag is set before the Player check, so the first qualifying overlap consumes the
-        // trigger whatever the collider.
-        isTriggered = true;
-
         if (collision.GetComponent<Player>() != null)
         {
+        // Only the player's overlap uses up the trigger.
+        isTriggered = true;
 
         CallAnimation();
         }

@@ -13,9 +13,14 @@ public class SceneHelperTests : EngineTest
         CameraTests.LoadRoom(p =>
         {
             torch = new GameObject("Torch").AddComponent<Animator>();
-            torch.gameObject.AddComponent<AnimationEvent>().Set("animationName", "Burn").Set("animator", torch).Set("isOnGameObjEnabled", true);
+            // The torch's own animator, found without the inspector.
+            torch.gameObject.AddComponent<AnimationEvent>().Set("animationName", "Burn").Set("isOnGameObjEnabled", true);
             door = new GameObject("Door").AddComponent<Animator>();
             var zone = CameraTests.Zone<AnimationEvent>(new Vector2(30, 12), new Vector2(20, 20), ("animationName", "Open"), ("animator", door), ("isOnPlayerTriggered", true));
+            // A crate standing in the door's zone first doesn't use it up.
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector2(30, 12);
+            Box(crate, new Vector2(4, 4), false);
             plant = new GameObject("Plant").AddComponent<Animator>();
             zone.gameObject.AddComponent<FlinchStopper>().animObj = plant;
         });
