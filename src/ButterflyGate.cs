@@ -146,11 +146,11 @@ public class ButterflyGate : MonoBehaviour
         if (!isForeverUnlocked && GameManager.instance != null) //Is for room
         {
             // A door counts as passed when its number and scene are at or below the checkpoint's
-            // and doorLevel is set. For example, door 2 in scene 1 against checkpoint 3 in scene 1
-            // unlocks it for good.
+            // and doorLevel is set to the checkpoint's level. For example, door 2 in scene 1
+            // against checkpoint 3 in scene 1 of the same level unlocks it for good.
             if (doorNumber <= GameManager.instance.cpNumber //checkpoint number
                 && doorScene <= GameManager.instance.cpScene     ///checkpoint stage
-                && !string.IsNullOrEmpty(doorLevel)) /// checkpoint level
+                && !string.IsNullOrEmpty(doorLevel) && doorLevel == GameManager.instance.cpLevel) /// checkpoint level
             {
                 isForeverUnlocked = true;
                 ForeverUnlockDoor();

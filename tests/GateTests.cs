@@ -90,14 +90,18 @@ public class GateTests : LevelTest
     [Fact]
     public void A_finished_cutscene_is_progress_a_gate_at_or_below_it_opens_for_good_and_the_level_entered_again_resumes_its_saved_run()
     {
-        ButterflyGate gate = null;
+        ButterflyGate gate = null, otherLevelGate = null;
         Component[] animated = null;
         Player player = Level(() =>
         {
             gate = Gate(out ButterflyGateBranch[] branches).Set("butterflyKeys", new System.Collections.Generic.List<Transform>())
                 .Set("doorLevel", "Intro Pandora").Set("doorScene", 1).Set("doorNumber", 1f);
-            animated = branches.Append<Component>(gate).ToArray();
+            otherLevelGate = Gate(out ButterflyGateBranch[] otherBranches).Set("butterflyKeys", new System.Collections.Generic.List<Transform>())
+                .Set("doorLevel", "Pandora Chase").Set("doorScene", 1).Set("doorNumber", 1f);
+            otherLevelGate.transform.position = new Vector2(300, 24);
+            animated = branches.Concat(otherBranches).Append<Component>(gate).Append(otherLevelGate).ToArray();
             gate.gameObject.SetActive(true);
+            otherLevelGate.gameObject.SetActive(true);
             Trigger<Cutscene>("Cutscene", new Vector2(0, 8), new Vector2(16, 16)).Set("level", "Intro Pandora").Set("scene", 1).Set("number", 1);
         });
         void Run(int frames) { for (int i = 0; i < frames; i++) { EngineHost.RunFrames(1); Clips(animated); } }
@@ -112,6 +116,8 @@ public class GateTests : LevelTest
         Run(90);
         Assert.True(gate.isForeverUnlocked);
         Assert.False(gate.GetComponent<Collider2D>().enabled);
+        // A gate of another level stays locked.
+        Assert.False(otherLevelGate.isForeverUnlocked);
 
         GameManager gameManager = GameManager.instance;
         gameManager.progressDataSystem.saveData.lastSavedTimer = 42;
