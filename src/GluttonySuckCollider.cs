@@ -103,7 +103,7 @@ public class GluttonySuckCollider : MonoBehaviour
                     }
                 }
                 // The sign is negated so the speed points back toward the boss and is flipped by
-                // Facing; the same Facing factor also scales Y.
+                // Facing, as the boss's flipped scale flips local X; local Y is not flipped.
                 actor.Speed.x = -dirX * suckSpeed.x * (int)spectreBoss.Facing * _dirX;
             }
 
@@ -123,7 +123,7 @@ public class GluttonySuckCollider : MonoBehaviour
                         if (Mathf.Sign(transform.InverseTransformPoint(actor.transform.position).y) <= 0) _dirY = reduceMultiplier;
                     }
                 }
-                actor.Speed.y = -dirY * suckSpeed.y * (int)spectreBoss.Facing * _dirY;
+                actor.Speed.y = -dirY * suckSpeed.y * _dirY;
             }
 
             if (actor.GetComponent<Player>() != null)

@@ -353,12 +353,16 @@ public class BossTests : LevelTest
                 boss.transform.Find(name).gameObject.SetActive(parts.Contains(name));
         }
 
-        // Gluttony pulls the walking player in and eats them.
+        // Gluttony pulls the walking player in and eats them, facing left by its flipped scale too.
+        boss.Facing = Facings.Left;
+        boss.transform.localScale = new Vector3(-1, 1, 1);
         Input.SetAxis("Horizontal", 1);
         Run(120, () => player.isSucked);
         Input.SetAxis("Horizontal", 0);
         Run(2);
         Assert.True(player.Speed.x > 0 && player.Speed.y > 0);
+        boss.Facing = Facings.Right;
+        boss.transform.localScale = Vector3.one;
         // Turned off with the player inside, the suck lets go of him.
         GameObject suck = boss.transform.Find("Suck").gameObject;
         suck.SetActive(false);
