@@ -30,7 +30,8 @@ public class LoadingScreenHandler : MonoBehaviour
     {
         if (isLoading)
         {
-            if (currentLoadingOperation == null) return;
+            // A scene that isn't in the build gives no operation; the screen is taken down again.
+            if (currentLoadingOperation == null) { Hide(); return; }
             
             SetProgress(currentLoadingOperation.progress);
             

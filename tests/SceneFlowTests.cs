@@ -70,6 +70,12 @@ public class SceneFlowTests : EngineTest
         gameManager.LoadScene("Intro Pandroa");
         Assert.Equal(-1, FramesUntilSceneChanges(120));
         Assert.Contains(Debug.Lines, l => l.StartsWith("Error: Scene 'Intro Pandroa'"));
+        // The loading screen is taken down again, as it is for a build index that isn't in the build.
+        GameObject loadingScreen = (GameObject)Object.FindObjectOfType<LoadingScreenHandler>().Get("loadingScreenImage");
+        Assert.False(loadingScreen.activeSelf);
+        gameManager.LoadScene(-1);
+        Assert.Equal(-1, FramesUntilSceneChanges(120));
+        Assert.False(loadingScreen.activeSelf);
         Assert.Empty(EngineHost.Exceptions);
     }
 
