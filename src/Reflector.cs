@@ -36,10 +36,11 @@ public class Reflector : MonoBehaviour
     }
 
     /// <summary>
-    /// Called by the shield bash animation events to turn reflection on and off.
+    /// Called by the shield bash animation events to turn reflection on (1) and off (0); an
+    /// animation event can pass an int but not a bool.
     /// </summary>
-    public void ShieldBashAnimationCall(bool val)
+    public void ShieldBashAnimationCall(int val)
     {
-        isReflecting = val;
+        isReflecting = val != 0;
     }
 }
